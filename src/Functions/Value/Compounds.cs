@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GrapeCity.CalcEngine;
+using GrapeCity.Spreadsheet.Localization;
+using ReviewSheet.Batch;
+using ReviewSheet.Functions.Value.Base;
+using ValueType = GrapeCity.CalcEngine.ValueType;
+
+namespace ReviewSheet.Functions.Value
+{
+	/// <summary>
+	/// Lists the compound names of one sample as a single column, ordered and filtered by the
+	/// optional arguments.
+	/// </summary>
+	public class Compounds : ValueFunction
+	{
+		public Compounds(ReviewSheetControl reviewSheetControl)
+			: base(reviewSheetControl, "MH.Compounds", 0, 14, (FunctionAttributes)0x1000000000000003L)
+		{
+		}
+
+		public override void TryEvaluate(IArguments arguments, IValue result)
+		{
+			IEvaluationContext evaluationContext = arguments.EvaluationContext;
+			// The data file argument is optional. When it is missing or blank, the first data file
+			// is used.
+			string dataFileName = ((arguments.Count < 2) ? null : Convert.ToString(arguments[1].GetText(evaluationContext, true)));
+			if (string.IsNullOrWhiteSpace(dataFileName))
+			{
+				dataFileName = FunctionContext.FirstDataFileName;
+			}
+			MySample mySample = ReviewSheetControl.MyBatch.GetSample(dataFileName);
+			// Acquisition time, then compound name, is the order before any sort argument is
+			// applied. An unknown data file leaves this null, and the next line turns it into an
+			// empty list.
+			List<MyCompound> source = mySample?.Compounds.OrderBy((MyCompound c) => c.Sample.AcqDateTime).ThenBy((MyCompound c) => c.CompoundName).ToList();
+			List<Item> list = source?.Cast<Item>().ToList() ?? new List<Item>();
+			try
+			{
+				// Sorting runs before filtering, and the criteria triples begin at argument 2. The
+				// cast back to MyCompound expects the list to hold only compounds.
+				SortByArgument(list, arguments, 0);
+				FilterByArguments(list, arguments, 2);
+				source = list.Cast<MyCompound>().ToList();
+				IValuesArray valuesArray = result.CreateValuesArray(list.Count, 1);
+				for (int i = 0; i < source.Count; i++)
+				{
+					valuesArray[i, 0].SetValue(source[i].CompoundName, false);
+				}
+				result.SetValue(valuesArray);
+			}
+			catch
+			{
+				// Any failure in sorting, filtering or casting, such as an unknown field, gives an
+				// empty 0 x 0 array rather than an error value.
+				IValuesArray value = result.CreateValuesArray(0, 0);
+				result.SetValue(value);
+			}
+		}
+
+		public override string GetArgumentName(LanguagePackage languagePackage, int index, int argsCount, int overload = 0)
+		{
+			// From index 2 on, arguments come in triples of field, comparator and value. Index 7
+			// gives (7 - 2) / 3 + 1 = 2 with remainder 2, so it is "Value 2". At most 14 arguments
+			// allows four triples.
+			int num = (index - 2) / 3 + 1;
+			switch (index)
+			{
+			case 0:
+				return "Sort field(s)";
+			case 1:
+				return "DataFileName";
+			default:
+				switch ((index - 2) % 3)
+				{
+				case 0:
+					return $"Criteria field {num}";
+				case 1:
+					return $"Comparator {num}";
+				case 2:
+					return $"Value {num}";
+				default:
+					return string.Empty;
+				}
+			}
+		}
+
+		public override string GetArgumentDescription(LanguagePackage languagePackage, int index)
+		{
+			switch (index)
+			{
+			case 0:
+				return "Append ' DESC' for descending order\nValid field prefixes: Sample. Peak. Q1. Q1.Peak ISTD. ISTD.Peak. ISTD.Q1. ISTD.Q1.Peak. Level.";
+			case 1:
+				return "Can use MH.DataFileName";
+			default:
+				switch ((index - 2) % 3)
+				{
+				case 0:
+					return base.FunctionDescriptionCompoundFieldPrefix;
+				case 1:
+					return base.FunctionDescriptionComparators;
+				case 2:
+					return "Criteria Value. Arrays are allowed.";
+				default:
+					return string.Empty;
+				}
+			}
+		}
+
+		public override ValueType GetArgumentType(Function function, int index, int argCount, int overload = 0)
+		{
+			switch (index)
+			{
+			case 0:
+				return ValueType.String;
+			case 1:
+				return ValueType.AnyValue;
+			default:
+				switch ((index - 2) % 3)
+				{
+				case 0:
+					return ValueType.String;
+				case 1:
+					return ValueType.String;
+				case 2:
+					return ValueType.Range;
+				default:
+					return ValueType.IllegalFormula;
+				}
+			}
+		}
+
+		public override object[] GetArgumentOptions(LanguagePackage languagePackage, int index)
+		{
+			switch (index)
+			{
+			case 0:
+				return ValueFunction.GetCompoundRelatedFields(ReviewSheetControl);
+			case 1:
+				return new object[2] { "MH.FirstDataFileName", "MH.DataFileName" };
+			default:
+				switch ((index - 2) % 3)
+				{
+				case 0:
+					return ValueFunction.GetCompoundRelatedFields(ReviewSheetControl);
+				case 1:
+					return ValueFunction.GetComparators();
+				case 2:
+					return new object[2] { "MH.DataFileName", "MH.CompoundName" };
+				default:
+					return Array.Empty<object>();
+				}
+			}
+		}
+
+		public override bool GetGroupedArguments(int index, out int lowerIndex, out int upperIndex)
+		{
+			lowerIndex = (index - 2) / 3 + 2;
+			upperIndex = (index - 2) / 3 + 4;
+			// The sort field and data file stand alone; only the criteria triples are grouped.
+			if (index >= 0 && index < 2)
+			{
+				lowerIndex = index;
+				upperIndex = index;
+				return false;
+			}
+			switch ((index - 2) % 3)
+			{
+			case 0:
+				return true;
+			case 1:
+				return true;
+			case 2:
+				return true;
+			default:
+				return false;
+			}
+		}
+	}
+}

@@ -1,0 +1,59 @@
+using GrapeCity.Spreadsheet;
+using ReviewSheet.Collector;
+
+namespace ReviewSheet.RibbonCommands.ArrayCommands
+{
+    /// <summary>
+    /// Re-enters the active cell's array formula, sized to the dimensions of its evaluated result.
+    /// </summary>
+    internal class FitData : RibbonCommand
+    {
+        public override void Do(ReviewSheetControl reviewSheetControl)
+        {
+            {
+                var calcService = reviewSheetControl.Spread.AsWorkbook().WorkbookSet;
+                var sheet = reviewSheetControl.Spread.ActiveSheet;
+                var spread = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
+                var actualSelection = spread?.ActiveCell;
+                if (actualSelection == null)
+                {
+                    return;
+                }
+
+                // ReSharper disable once UnusedVariable
+                var sheetRange = sheet.GetSelection(0);                
+
+                var formula = sheet.GetFormulaArray(actualSelection.Row, actualSelection.Column,
+                    out var reference);
+                if (formula == null)
+                {
+                    var range = spread.GetDynamicArrayRange(actualSelection.Row, actualSelection.Column,
+                        false, false);
+                    if (range.IsEmpty())
+                    {
+                        return;
+                    }
+
+                    formula = sheet.GetFormula(range.Row, range.Column);
+                    if (formula == null)
+                    {
+                        return;
+                    }
+                }
+
+                ClearArray.DoClearArray(reviewSheetControl);
+                
+                // The formula is evaluated once to learn its result size. For example, a 4×2
+                // result fills 4 rows and 2 columns from the active cell.
+                var value = calcService.CalculationEngine.Evaluate(formula, spread, new CellReference(reference.Row, reference.Column));
+
+                var selectionOfCells =
+                    sheet.Cells[actualSelection.Row, actualSelection.Column, actualSelection.Row + value.GetRowCount(calcService.CalculationEngine.EvaluationContext) - 1, actualSelection.Column + value.GetColumnCount(calcService.CalculationEngine.EvaluationContext) - 1];
+                selectionOfCells.FormulaArray = formula;
+
+                // Selects the array that was just written.
+                SelectArray.DoSelectArray(reviewSheetControl);
+            }
+        }
+    }
+}
