@@ -165,11 +165,16 @@ namespace ReviewSheet.Batch
                         }
 
                         if (s == null) return new MyDeconstructedRowValue(null, null, null, null, null, null);
-                        if (!split.Any())
+                        // The last relation may be followed by a field path such as PEAK, so a
+                        // next segment that is no relation also ends the relations.
+                        var nextIsRelation = false;
+                        if (split.Any()) compound.Sample.GetRelatedSample(split[0], out nextIsRelation);
+                        if (!nextIsRelation)
                         {
                             itemTypeStr = "Compound";
                             nameDict = MyCompound.Names;
-                            outputCompound = obj = compound = s.GetCompound(compound.CompoundName); // replace this compound w the related sample's corresponding compound. 
+                            obj = outputCompound = compound = s.GetCompound(compound.CompoundName); // replace this compound w the related sample's corresponding compound. 
+                            break;
                         }
                     } while (split.Any()); // if we're on the last relation, we need to set the obj/output compound & break.
 

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Agilent.MassSpectrometry.DataAnalysis.Algorithms;
-using Agilent.MassHunter.Quantitative;
-using Evrivel;
 
 namespace ReviewSheet.Batch
 {

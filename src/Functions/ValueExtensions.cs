@@ -2,6 +2,7 @@ using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet;
 using System;
 using ValueType = GrapeCity.CalcEngine.ValueType;
+using CellReference = GrapeCity.Spreadsheet.CellReference;
 
 namespace ReviewSheet.Functions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using ReviewSheet;
-using ReviewSheet.Sheets;
 using System.IO;
 using System.Windows.Forms;
 using System.Diagnostics;

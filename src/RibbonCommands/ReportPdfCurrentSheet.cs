@@ -1,4 +1,3 @@
-using AppCommand;
 using QuantUIScriptIFImpls.AnalysisUtilities.BatchUtilities;
 using ReviewSheet.Batch;
 using ReviewSheet.Reporting;

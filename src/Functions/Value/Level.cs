@@ -154,7 +154,7 @@ namespace ReviewSheet.Functions.Value
 		{
 			return index switch
 			{
-				0 => "", 
+				0 => ReturnFieldDescriptionLevel, 
 				1 => "Arrays are supported. DataFileName of the sample (empty = current data file). In the 3-argument form, and when the 4th argument is TRUE/FALSE, the calibration point whose CalibrationSTDPathName matches this file name is used. A row of data files and a column of compounds spill as a matrix.", 
 				2 => "Arrays are supported", 
 				3 => "Optional. LevelID or CalibrationSTDPathName (classic 4-argument form, arrays supported); or TRUE/FALSE: same lookup as the 3-argument form, and when TRUE only enabled calibration rows are used.", 

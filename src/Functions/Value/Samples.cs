@@ -1,5 +1,6 @@
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet.Localization;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using ReviewSheet.Batch;
 using ReviewSheet.Functions.Value.Base;
 using System;

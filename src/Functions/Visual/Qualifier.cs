@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet.Localization;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using ReviewSheet.Functions.Visual.Base;
 
 namespace ReviewSheet.Functions.Visual
@@ -17,7 +18,7 @@ namespace ReviewSheet.Functions.Visual
         /// optional hide-axis flag.
         /// </summary>
         public Qualifier(ReviewSheetControl reviewSheetControl)
-            : base(reviewSheetControl, nameof(Qualifier), 3, 4,
+            : base(reviewSheetControl, "VF.Compound", 3, 4,
                 UserDefinedFunction | FunctionAttributes.Caching | FunctionAttributes.Arrayable,
                 new CompoundVisualizer(), true)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using GrapeCity.CalcEngine;
 using GrapeCity.Spreadsheet.Localization;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using ReviewSheet.Functions.Visual.Base;
 
 namespace ReviewSheet.Functions.Visual
@@ -16,7 +17,7 @@ namespace ReviewSheet.Functions.Visual
         /// Takes one or two arguments: data file name and an optional hide-axis flag.
         /// </summary>
         public Sample(ReviewSheetControl reviewSheetControl)
-            : base(reviewSheetControl, nameof(Sample), 1, 2,
+            : base(reviewSheetControl, "VF." + nameof(Sample), 1, 2,
                 UserDefinedFunction | FunctionAttributes.Caching | FunctionAttributes.Arrayable,
                 new SampleVisualizer(), true)
         {

@@ -1,5 +1,4 @@
 using GrapeCity.Spreadsheet;
-using ReviewSheet.Collector;
 
 namespace ReviewSheet.RibbonCommands.ArrayCommands
 {

@@ -18,7 +18,7 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
 		{
 			// Column count is bounded to 1..1000, so the modulo in the grid loop never divides by
 			// zero.
-			return Utilities.QueryInt.ShowDialog(reviewSheet.FindForm(), ReviewSheet.AddIn.ProductName, "Column count?", ref _colCount, 1, 1000);
+			return ReviewSheet.Utilities.QueryInt.ShowDialog(reviewSheet.FindForm(), ReviewSheet.AddIn.ProductName, "Column count?", ref _colCount, 1, 1000);
 		}
 
 		public override void Do(ReviewSheetControl reviewSheetControl)

@@ -70,7 +70,7 @@ namespace ReviewSheet.RibbonCommands.Utilities
 
                     // Each step below skips the row when data is missing or a row has been
                     // removed, and does not throw.
-                    foreach (var compound in compoundWithData)
+                    foreach (var compound in setOfCompounds)
                     {
                         try
                         {

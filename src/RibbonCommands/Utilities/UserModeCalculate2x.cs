@@ -1,5 +1,3 @@
-using ReviewSheet.RibbonButtons;
-
 namespace ReviewSheet.RibbonCommands.Utilities
 {
     internal class UserModeCalculate2x : RibbonCommand
