@@ -82,21 +82,13 @@ namespace ReviewSheet
             var definition = ReportDefinition.Load(this, DefineReport.WorkbookName) ?? DefineReport.ShowTheDialog(this);
             if (definition == null) return;
             var exporter = definition.CreateExporter(this);
-            switch (definition.Items)
-            {
-                case DefinitionItems.AllSamples:
-                    Report<MySample>(exporter, exporter.Samples(), definition.SheetNames,
-                        additionalFolder: definition.AdditionalFolder, command: definition.Command);
-                    break;
-                case DefinitionItems.AllCompounds:
-                    Report<MyCompound>(exporter, exporter.Compounds(), definition.SheetNames,
-                        additionalFolder: definition.AdditionalFolder, command: definition.Command);
-                    break;
-                default:
-                    Report<MyBatch>(exporter, new[] { "Batch" }, definition.SheetNames,
-                        additionalFolder: definition.AdditionalFolder, command: definition.Command);
-                    break;
-            }
+            var (folder, command) = (definition.AdditionalFolder, definition.Command);
+            if (definition.Items == DefinitionItems.AllSamples)
+                Report<MySample>(exporter, exporter.Samples(), definition.SheetNames, additionalFolder: folder, command: command);
+            else if (definition.Items == DefinitionItems.AllCompounds)
+                Report<MyCompound>(exporter, exporter.Compounds(), definition.SheetNames, additionalFolder: folder, command: command);
+            else
+                Report<MyBatch>(exporter, new[] { "Batch" }, definition.SheetNames, additionalFolder: folder, command: command);
         }
 
         /// <summary>

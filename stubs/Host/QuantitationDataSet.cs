@@ -172,10 +172,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public string LevelName { get => GetString("LevelName"); set => Set("LevelName", value); }
             public short CalibrationReferenceSampleID { get => Get<short>("CalibrationReferenceSampleID"); set => Set("CalibrationReferenceSampleID", value); }
 
-            public bool IsAcqDateTimeNull() => IsNull("AcqDateTime");
             public bool IsLevelNameNull() => IsNull("LevelName");
             public bool IsCalibrationReferenceSampleIDNull() => IsNull("CalibrationReferenceSampleID");
-            public void SetCalibrationReferenceSampleIDNull() => Set("CalibrationReferenceSampleID", DBNull.Value);
         }
 
         public class AnalysisDataTable : TypedTable<AnalysisRow>
@@ -203,8 +201,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public string BatchDataPathFileName { get => GetString("BatchDataPathFileName"); set => Set("BatchDataPathFileName", value); }
             public DateTime AnalysisTimeStamp { get => Get<DateTime>("AnalysisTimeStamp"); set => Set("AnalysisTimeStamp", value); }
             public string AnalystName { get => GetString("AnalystName"); set => Set("AnalystName", value); }
-
-            public bool IsAnalysisTimeStampNull() => IsNull("AnalysisTimeStamp");
         }
 
         public class TargetCompoundDataTable : TypedTable<TargetCompoundRow>
@@ -247,13 +243,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public double ISTDConcentration { get => Get<double>("ISTDConcentration"); set => Set("ISTDConcentration", value); }
 
             public bool IsISTDCompoundIDNull() => IsNull("ISTDCompoundID");
-            public void SetISTDCompoundIDNull() => Set("ISTDCompoundID", DBNull.Value);
             public bool IsRetentionTimeNull() => IsNull("RetentionTime");
             public bool IsCurveFitR2Null() => IsNull("CurveFitR2");
             public void SetCurveFitR2Null() => Set("CurveFitR2", DBNull.Value);
             public bool IsMultiplierNull() => IsNull("Multiplier");
             public bool IsISTDConcentrationNull() => IsNull("ISTDConcentration");
-            public void SetISTDConcentrationNull() => Set("ISTDConcentration", DBNull.Value);
         }
 
         public class TargetQualifierDataTable : TypedTable<TargetQualifierRow>
@@ -286,11 +280,6 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public double SelectedMZ { get => Get<double>("SelectedMZ"); set => Set("SelectedMZ", value); }
             public double RelativeResponse { get => Get<double>("RelativeResponse"); set => Set("RelativeResponse", value); }
             public string OutlierPeakNotFound { get => GetString("OutlierPeakNotFound"); set => Set("OutlierPeakNotFound", value); }
-
-            public bool IsSelectedMZNull() => IsNull("SelectedMZ");
-            public bool IsRelativeResponseNull() => IsNull("RelativeResponse");
-            public bool IsOutlierPeakNotFoundNull() => IsNull("OutlierPeakNotFound");
-            public void SetOutlierPeakNotFoundNull() => Set("OutlierPeakNotFound", DBNull.Value);
         }
 
         public class PeakDataTable : TypedTable<PeakRow>
@@ -328,12 +317,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
             public bool IsRetentionTimeNull() => IsNull("RetentionTime");
             public bool IsTargetResponseNull() => IsNull("TargetResponse");
-            public void SetTargetResponseNull() => Set("TargetResponse", DBNull.Value);
             public bool IsCalculatedConcentrationNull() => IsNull("CalculatedConcentration");
             public void SetCalculatedConcentrationNull() => Set("CalculatedConcentration", DBNull.Value);
-            public bool IsFinalConcentrationNull() => IsNull("FinalConcentration");
             public void SetFinalConcentrationNull() => Set("FinalConcentration", DBNull.Value);
-            public bool IsAccuracyNull() => IsNull("Accuracy");
             public void SetAccuracyNull() => Set("Accuracy", DBNull.Value);
         }
 
@@ -369,10 +355,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public string OutlierQualifierOutOfLimits { get => GetString("OutlierQualifierOutOfLimits"); set => Set("OutlierQualifierOutOfLimits", value); }
 
             public bool IsQualifierResponseRatioNull() => IsNull("QualifierResponseRatio");
-            public void SetQualifierResponseRatioNull() => Set("QualifierResponseRatio", DBNull.Value);
             public bool IsRetentionTimeNull() => IsNull("RetentionTime");
-            public bool IsOutlierQualifierOutOfLimitsNull() => IsNull("OutlierQualifierOutOfLimits");
-            public void SetOutlierQualifierOutOfLimitsNull() => Set("OutlierQualifierOutOfLimits", DBNull.Value);
         }
 
         public class CalibrationDataTable : TypedTable<CalibrationRow>
@@ -410,12 +393,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
             public string CalibrationSTDPathName { get => GetString("CalibrationSTDPathName"); set => Set("CalibrationSTDPathName", value); }
 
             public bool IsLevelConcentrationNull() => IsNull("LevelConcentration");
-            public void SetLevelConcentrationNull() => Set("LevelConcentration", DBNull.Value);
             public bool IsLevelEnableNull() => IsNull("LevelEnable");
             public bool IsLevelResponseNull() => IsNull("LevelResponse");
-            public void SetLevelResponseNull() => Set("LevelResponse", DBNull.Value);
             public bool IsCalibrationSTDPathNameNull() => IsNull("CalibrationSTDPathName");
-            public void SetCalibrationSTDPathNameNull() => Set("CalibrationSTDPathName", DBNull.Value);
         }
     }
 }

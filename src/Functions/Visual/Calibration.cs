@@ -1,7 +1,4 @@
-using System;
 using GrapeCity.CalcEngine;
-using GrapeCity.Spreadsheet.Localization;
-using ValueType = GrapeCity.CalcEngine.ValueType;
 using ReviewSheet.Functions.Visual.Base;
 
 namespace ReviewSheet.Functions.Visual
@@ -57,63 +54,6 @@ namespace ReviewSheet.Functions.Visual
             visualData.Parameters[2].SetValue(ctx, dataFileName);
             visualData.Parameters[3].SetValue(ctx, compoundName);
             visualData.Parameters[4].SetValue((object) hideAxis, true);
-        }
-
-        public override string GetArgumentName(LanguagePackage languagePackage, int index, int argsCount,
-            int overload = 0)
-        {
-            switch (index)
-            {
-                case 0:
-                    return "DataFileName";
-                case 1:
-                    return "CompoundName";
-                case 2:
-                    return "Hide Axis";
-                default:
-                    return string.Empty;
-            }
-        }
-
-        public override string GetArgumentDescription(LanguagePackage languagePackage, int index)
-        {
-            switch (index)
-            {
-                case 0:
-                case 1:
-                    return "Arrays are supported";
-                case 2:
-                    return "Hide axis";
-                default:
-                    return string.Empty;
-            }
-        }
-
-        public override object[] GetArgumentOptions(LanguagePackage languagePackage, int index)
-        {
-            switch (index)
-            {
-                case 0:
-                    return new object[] { "MH.FirstDataFileName", "MH.DataFileName" };
-                case 1:
-                    return new object[] { "MH.CompoundName" };
-                default:
-                    return Array.Empty<object>();
-            }
-        }
-
-        public override ValueType GetArgumentType(Function function, int index, int argCount, int overload = 0)
-        {
-            switch (index)
-            {
-                case 0:
-                case 1:
-                    return ValueType.String;
-                case 2:
-                    return ValueType.Logical;
-                default:
-                    return ValueType.Unknown;
-            }
         }
     }
 }

@@ -286,23 +286,17 @@ namespace ReviewSheet.Functions.Value.Base
 
             static bool TryNumber(object value, out double number)
             {
-                switch (value)
+                number = 0;
+                if (value is string text)
                 {
-                    case byte _:
-                    case short _:
-                    case int _:
-                    case long _:
-                    case float _:
-                    case double _:
-                    case decimal _:
-                        number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                        return true;
-                    case string text:
-                        return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
-                    default:
-                        number = 0;
-                        return false;
+                    return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
                 }
+                if (value == null || value is bool || value is DateTime || !(value is IConvertible))
+                {
+                    return false;
+                }
+                number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                return true;
             }
 
             static bool TryDate(object value, out DateTime date)
