@@ -103,8 +103,8 @@ namespace ReviewSheet.Tests
             Assert.Equal(3.0, (double)Field(batch, "Sample1.d", "Simazine", "PEAK.CalculatedConcentrationByHighestLevel"), 9);
             Assert.Equal(6.0, (double)Field(batch, "Sample1.d", "Simazine", "PEAK.FinalConcentrationByHighestLevel"), 9);
             Assert.Equal(false, Field(batch, "Sample1.d", "Simazine", "PEAK.AboveCurve"));
-            // With ISTD: response ratio 300/500 against level 3's ratios 400/1000 and 4/10.
-            Assert.Equal(0.6, (double)Field(batch, "Sample1.d", "Atrazine", "PEAK.CalculatedConcentrationByHighestLevel"), 9);
+            // With ISTD: response ratio 300/500 against level 3's response ratio 400/1000 at 4.
+            Assert.Equal(6.0, (double)Field(batch, "Sample1.d", "Atrazine", "PEAK.CalculatedConcentrationByHighestLevel"), 9);
             Assert.Equal(true, Field(batch, "Sample1.d", "Atrazine", "PEAK.AboveCurve"));
             // No enabled calibration level: no estimate, no residual.
             Assert.Null(Field(batch, "Sample1.d", "Propazine", "PEAK.CalculatedConcentrationByHighestLevel"));

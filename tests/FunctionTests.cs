@@ -76,6 +76,7 @@ namespace ReviewSheet.Tests
         [InlineData("=MH.Level(\"LevelConcentration\",\"Cal3.d\",\"Atrazine\",2)", "10")]
         [InlineData("=MH.Level(\"LevelName\",\"Cal3.d\",\"Atrazine\",\"2.0000\")", "L2")]
         [InlineData("=MH.Level(\"LevelName\",\"Cal2.d\",\"Atrazine\")", "L2")]
+        [InlineData("=MH.Level(\"Sample.SampleName\",\"Cal2.d\",\"Atrazine\")", "Cal 50 ng/mL")]
         [InlineData("=MH.FirstDataFileName", "Blank1.d")]
         public void ValueFunctionGivesTheBatchValue(string formula, string expected)
         {

@@ -178,6 +178,23 @@ namespace ReviewSheet.Tests
         }
 
         [Fact]
+        public void DefineDialogsKeepTheDefinitionOnOk()
+        {
+            new ReportDefinition { Kind = DefinitionFileKind.Tsv }.Store(_control, DefineExport.WorkbookName);
+            // Presses OK on each dialog once it shows.
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
+                    .LastOrDefault(f => f.Modal)?.AcceptButton.PerformClick();
+                timer.Start();
+                Assert.Equal(DefinitionFileKind.Tsv, DefineExport.ShowTheDialog(_control).Kind);
+                Assert.Equal("Report", DefineImport.ShowTheDialog(_control).SheetNames.Single());
+                Assert.Equal(DefinitionItems.Batch, DefineReport.ShowTheDialog(_control).Items);
+            }
+            Assert.Equal(DefinitionFileKind.Tsv, ReportDefinition.Load(_control, DefineExport.WorkbookName).Kind);
+        }
+
+        [Fact]
         public void PdfRibbonCommandOpensTheWrittenFileThroughXdgOpen()
         {
             var bin = Path.Combine(_folder, "bin");

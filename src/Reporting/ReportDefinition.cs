@@ -134,8 +134,9 @@ namespace ReviewSheet
 
                 definition.Name = name.Text;
                 definition.SheetNames = import ? new[] { sheet.Text } : sheets.CheckedItems.Cast<string>().ToArray();
-                definition.Kind = (DefinitionFileKind)kind.SelectedItem;
-                definition.Items = (DefinitionItems)items.SelectedItem;
+                // Combo boxes not on the form are never bound: their SelectedItem is null.
+                if (!import) definition.Kind = (DefinitionFileKind)kind.SelectedItem;
+                if (report) definition.Items = (DefinitionItems)items.SelectedItem;
                 definition.AdditionalFolder = folder.Text;
                 definition.Command = command.Text;
             }

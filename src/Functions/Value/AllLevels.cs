@@ -139,7 +139,7 @@ namespace ReviewSheet.Functions.Value
                                     // below fails, which the catch turns into an empty array.
                                     var value = values[j];
                                     // MyLevel has a GetRelatedValue extension method
-                                    var returnValue = value?.GetRelatedValue(ctx, rowOrColumnLabel).Value;
+                                    var returnValue = FollowRelations(value?.GetRelatedValue(ctx, rowOrColumnLabel), ctx)?.Value;
                                     // Missing levels and missing values are shown as empty text.
                                     vaValues[i + 1, j + 1].SetValue(returnValue ?? string.Empty);
                                 }

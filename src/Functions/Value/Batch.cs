@@ -31,6 +31,10 @@ namespace ReviewSheet.Functions.Value
             {
                 vaResult[0, 0].SetValue(oRelated);
             }
+            else if (!MyBatch.Names.Exists(n => string.Equals(n, fieldName, StringComparison.OrdinalIgnoreCase)))
+            {
+                Logbook.UnknownField(ctx, "Batch", fieldName);
+            }
 
             result.SetValue(vaResult);
         }

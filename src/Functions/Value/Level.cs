@@ -60,7 +60,7 @@ namespace ReviewSheet.Functions.Value
 						valuesArray[i, j].SetValue(string.Empty, false);
 						continue;
 					}
-					MyDeconstructedRowValue relatedValue = myLevel.GetRelatedValue(evaluationContext, propertyName);
+					MyDeconstructedRowValue relatedValue = FollowRelations(myLevel.GetRelatedValue(evaluationContext, propertyName), evaluationContext);
 					// Coordinates are recorded only for levels with a calibration standard path.
 					// They are keyed by that path's file name and the compound.
 					if (!string.IsNullOrWhiteSpace(myLevel.CalibrationSTDPathName))

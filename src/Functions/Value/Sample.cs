@@ -41,6 +41,10 @@ namespace ReviewSheet.Functions.Value
 					string dataFileName = valueArray.GetString(i, j);
 					MySample sample = ReviewSheetControl.MyBatch.GetSample(dataFileName);
 					MyDeconstructedRowValue relatedValue = sample.GetRelatedValue(evaluationContext, propertyName);
+					if (relatedValue.Item != null && relatedValue.Type == null)
+					{
+						Logbook.UnknownField(evaluationContext, "Sample", relatedValue.ColumnName);
+					}
 					// Coordinates are recorded only for data files that resolve to a sample in the
 					// batch.
 					if (sample != null)

@@ -59,12 +59,11 @@ namespace ReviewSheet.RibbonCommands.Utilities
 
                     var refConc = hiLevel.LevelConcentration;
                     var refArea = hiLevel.LevelResponse;
-                    // With an ISTD level that has the same LevelID, the reference values become
-                    // ratios to the ISTD. For example, 100/10 in concentration and 5000/1000 in
-                    // response.
+                    // With an ISTD level that has the same LevelID, the reference response becomes
+                    // a ratio to the ISTD, for example 5000/1000. The ISTD is at the same
+                    // concentration in every sample, so the concentration stays as it is.
                     if (matchingIstdLevel != null)
                     {
-                        refConc = refConc/matchingIstdLevel.LevelConcentration;
                         refArea = refArea/matchingIstdLevel.LevelResponse;
                     }
 

@@ -148,6 +148,7 @@ namespace GrapeCity.CalcEngine
 
         private void Spill(Worksheet sheet, int row, int column, CellData cell, ValuesArray array)
         {
+            var before = cell.SpillRange;
             sheet.ClearSpill(row, column, cell);
             if (array.RowCount == 0 || array.ColumnCount == 0)
             {
@@ -187,6 +188,7 @@ namespace GrapeCity.CalcEngine
                 {
                     if (r == row && c == column)
                         continue;
+                    _book.SpillGrew |= !before.Contains(r, c);
                     sheet.SpillOwner[(r, c)] = (row, column);
                     sheet.SpillValues[(r, c)] = array.At(r - row, c - column).Raw;
                 }

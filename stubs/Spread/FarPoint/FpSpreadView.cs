@@ -172,6 +172,8 @@ namespace FarPoint.Win.Spread
                 _grid.ColumnHeadersVisible = sheet.View.ColumnHeaderVisible;
 
                 SelectionToGrid(sheet);
+                foreach (var picture in _pictures.Values)
+                    picture.Item3.Dispose();
                 _pictures.Clear();
             }
             finally

@@ -128,14 +128,24 @@ namespace GrapeCity.Spreadsheet
 
         public WorkbookSet WorkbookSet { get; }
 
-        /// <summary>Recalculates every formula cell of every sheet.</summary>
+        /// <summary>Set when a spill covers a cell it did not cover before.</summary>
+        internal bool SpillGrew;
+
+        /// <summary>
+        /// Recalculates every formula cell of every sheet; again while a spill grew, since a formula
+        /// calculated before it read the newly covered cells as empty.
+        /// </summary>
         public void Calculate()
         {
-            Generation++;
-            foreach (var sheet in Sheets.ToList())
+            for (int pass = 0; pass == 0 || SpillGrew && pass < 5; pass++)
             {
-                foreach (var kv in sheet.Data.Where(kv => kv.Value.Formula != null).ToList())
-                    Engine.EnsureEvaluated(sheet, kv.Key.Item1, kv.Key.Item2, kv.Value);
+                Generation++;
+                SpillGrew = false;
+                foreach (var sheet in Sheets.ToList())
+                {
+                    foreach (var kv in sheet.Data.Where(kv => kv.Value.Formula != null).ToList())
+                        Engine.EnsureEvaluated(sheet, kv.Key.Item1, kv.Key.Item2, kv.Value);
+                }
             }
             ContentChanged?.Invoke(false);
         }

@@ -168,16 +168,24 @@ namespace ReviewSheet.Functions.Value.Base
         }
 
         /// <summary>
+        /// Continues a lookup that a level hands on to its sample or compound (Sample., Compound.).
+        /// </summary>
+        protected static MyDeconstructedRowValue FollowRelations(MyDeconstructedRowValue related, IEvaluationContext ctx)
+        {
+            while (related != null && related.ThisWasARelation == true && related.Value is Item next)
+            {
+                related = MyDeconstructedRowValue.GetRelatedValue(next, ctx, related.ColumnName);
+            }
+            return related;
+        }
+
+        /// <summary>
         /// The value of a field of the item, following the relations that a level hands on (Sample.,
         /// Compound.). An unknown field is logged and throws.
         /// </summary>
         static object GetFieldValue(Item item, IEvaluationContext ctx, string field)
         {
-            var related = MyDeconstructedRowValue.GetRelatedValue(item, ctx, field);
-            while (related != null && related.ThisWasARelation == true && related.Value is Item next)
-            {
-                related = MyDeconstructedRowValue.GetRelatedValue(next, ctx, related.ColumnName);
-            }
+            var related = FollowRelations(MyDeconstructedRowValue.GetRelatedValue(item, ctx, field), ctx);
             // A known field has a value type whenever the item that holds it exists.
             if (related == null || (related.Item != null && related.Type == null))
             {
