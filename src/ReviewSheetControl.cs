@@ -189,6 +189,7 @@ namespace ReviewSheet
             Spread.OpenExcel(fileName);
             FileName = fileName;
             UserModeShowHeadersCheckbox.Checked = ShowsHeaders(Spread.ActiveSheet);
+            FunctionContext.ClearBatchCoordinates();
             Calculate();
             ApplyMode();
         }

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using GrapeCity.Spreadsheet;
+using ReviewSheet.Functions;
 using ReviewSheet.RibbonCommands;
 using ReviewSheet.RibbonCommands.ArrayCommands;
 using ReviewSheet.RibbonCommands.InsertCommands;
@@ -300,6 +302,27 @@ namespace ReviewSheet.Tests
             _control.UserMode = true;
             Click();
             Assert.Equal((6, 2), (_control.UiState.CurrentSampleId, _control.UiState.CurrentCompoundId));
+        }
+
+        [Fact]
+        public void OpeningATemplateForgetsTheOldSheetsCellNavigation()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "ControlTestsEmpty.xlsx");
+            _control.SaveTemplate(path);
+            try
+            {
+                Sheet.Cells[0, 0].Formula = "=MH.Sample(\"DataFileName\",MH.Samples())";
+                _control.Calculate();
+                Assert.Equal("Cal2.d", FunctionContext.GetCellId(Sheet.Cells[2, 0]).id);
+
+                _control.OpenTemplate(path);
+
+                Assert.Null(FunctionContext.GetCellId(Sheet.Cells[2, 0]).id);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]

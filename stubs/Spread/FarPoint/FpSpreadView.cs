@@ -91,7 +91,16 @@ namespace FarPoint.Win.Spread
         protected override void OnInvalidated(InvalidateEventArgs e)
         {
             base.OnInvalidated(e);
+            DropPictures();
             _grid?.Invalidate();
+        }
+
+        /// <summary>Visual cells draw again from their values.</summary>
+        private void DropPictures()
+        {
+            foreach (var picture in _pictures.Values)
+                picture.Item3.Dispose();
+            _pictures.Clear();
         }
 
         /// <summary>After changes of the workbook: one deferred recalculation and repaint.</summary>
@@ -172,9 +181,7 @@ namespace FarPoint.Win.Spread
                 _grid.ColumnHeadersVisible = sheet.View.ColumnHeaderVisible;
 
                 SelectionToGrid(sheet);
-                foreach (var picture in _pictures.Values)
-                    picture.Item3.Dispose();
-                _pictures.Clear();
+                DropPictures();
             }
             finally
             {
@@ -342,7 +349,8 @@ namespace FarPoint.Win.Spread
 
         private void DrawText(Graphics g, Worksheet sheet, object value, int row, int column, Rectangle rect)
         {
-            var text = CellText.FormatValue(value, sheet.NumberFormat(row, column));
+            var format = sheet.NumberFormat(row, column);
+            var text = CellText.FormatValue(value, format);
             if (text.Length == 0)
                 return;
             var cell = sheet.Find(row, column);
@@ -355,8 +363,34 @@ namespace FarPoint.Win.Spread
             flags |= vertical == GrapeCity.Spreadsheet.VerticalAlignment.Top ? TextFormatFlags.Top
                 : vertical == GrapeCity.Spreadsheet.VerticalAlignment.Center ? TextFormatFlags.VerticalCenter : TextFormatFlags.Bottom;
             var inner = new Rectangle(rect.X + 2, rect.Y + 1, rect.Width - 4, rect.Height - 3);
+            if (value is double || value is DateTime)
+                text = FitNumber(g, value, format, text, font, rect.Width, flags);
             var color = value is CalcError ? Color.DarkRed : Color.Black;
             TextRenderer.DrawText(g, text, font, inner, color, flags);
+        }
+
+        /// <summary>A number as wide as its cell allows (measured with its padding): in General rounded to the digits that fit, else "#" filling the cell.</summary>
+        private static string FitNumber(Graphics g, object value, string format, string text, Font font, int width, TextFormatFlags flags)
+        {
+            bool Fits(string s) => TextRenderer.MeasureText(g, s, font, new Size(int.MaxValue, int.MaxValue), flags).Width <= width;
+            if (Fits(text))
+                return text;
+            if (value is double d && (string.IsNullOrEmpty(format) || format.Equals("General", StringComparison.OrdinalIgnoreCase)))
+            {
+                foreach (var pattern in new[] { "0.", "0.E+00" })
+                {
+                    for (int decimals = 9; decimals >= 0; decimals--)
+                    {
+                        var rounded = d.ToString(pattern.Insert(2, new string('#', decimals)), CultureInfo.CurrentCulture);
+                        if (Fits(rounded) && (d == 0 || rounded.TrimStart('-') != "0"))
+                            return rounded;
+                    }
+                }
+            }
+            var hashes = "#";
+            while (Fits(hashes + "#"))
+                hashes += "#";
+            return hashes;
         }
 
         internal static TextFormatFlags CellAlignment(CellData cell, object value)
