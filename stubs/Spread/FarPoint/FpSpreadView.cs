@@ -375,7 +375,7 @@ namespace FarPoint.Win.Spread
             bool Fits(string s) => TextRenderer.MeasureText(g, s, font, new Size(int.MaxValue, int.MaxValue), flags).Width <= width;
             if (Fits(text))
                 return text;
-            if (value is double d && (string.IsNullOrEmpty(format) || format.Equals("General", StringComparison.OrdinalIgnoreCase)))
+            if (value is double d && CellText.IsGeneral(format))
             {
                 foreach (var pattern in new[] { "0.", "0.E+00" })
                 {

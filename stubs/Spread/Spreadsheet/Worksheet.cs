@@ -335,17 +335,20 @@ namespace GrapeCity.Spreadsheet
                 case CalcError e: return e.Text;
                 case IVisualValue _: return string.Empty;
                 case double d:
-                    if (string.IsNullOrEmpty(format) || format.Equals("General", StringComparison.OrdinalIgnoreCase))
+                    if (IsGeneral(format))
                         return d.ToString("0.##########", System.Globalization.CultureInfo.CurrentCulture);
                     return Format(d, format);
                 case DateTime t:
-                    if (string.IsNullOrEmpty(format) || format.Equals("General", StringComparison.OrdinalIgnoreCase))
+                    if (IsGeneral(format))
                         return t.ToString(System.Globalization.CultureInfo.CurrentCulture);
                     return Format(t, format);
                 default:
                     return Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture);
             }
         }
+
+        /// <summary>Whether a number format is General (also when none is set).</summary>
+        internal static bool IsGeneral(string format) => string.IsNullOrEmpty(format) || format.Equals("General", StringComparison.OrdinalIgnoreCase);
 
         private static string Format(object value, string format)
         {
