@@ -282,7 +282,7 @@ namespace ReviewSheet
                 }
 
                 _batch = TryResolveBatch();
-                FillGrid();
+                FillGrid(showError);
             }
             catch (Exception ex)
             {
@@ -309,7 +309,7 @@ namespace ReviewSheet
             {
                 if (_grid.Cols.Count == 0)
                 {
-                    ClearGrid(message);
+                    ClearGridUnlocked(message);
                 }
                 else
                 {
@@ -353,7 +353,7 @@ namespace ReviewSheet
             return row != null && row.IsValid();
         }
 
-        private void FillGrid()
+        private void FillGrid(bool showError = true)
         {
             if (_filling)
             {
@@ -368,11 +368,14 @@ namespace ReviewSheet
             catch (Exception ex)
             {
                 SetStatusError(ex);
-                MessageBox.Show(
-                    "The calibration table could not be refreshed.\n\n" + ex.Message,
-                    AddIn.ProductName,
-                    MessageBoxButtons.OK,
-                    MessageBoxIcon.Warning);
+                if (showError)
+                {
+                    MessageBox.Show(
+                        "The calibration table could not be refreshed.\n\n" + ex.Message,
+                        AddIn.ProductName,
+                        MessageBoxButtons.OK,
+                        MessageBoxIcon.Warning);
+                }
             }
             finally
             {

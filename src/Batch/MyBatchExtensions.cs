@@ -320,10 +320,10 @@ namespace ReviewSheet.Batch
                     // For SAMPLE and COMPOUND the rest of the path is returned unresolved as
                     // ColumnName, with the related item as Value and ThisWasARelation true, so the
                     // caller can continue the lookup from there.
-                    return new MyDeconstructedRowValue(level?.Compound, level?.Sample, string.Join(".", split), level?.Sample, level?.Compound.GetType(), true);
+                    return new MyDeconstructedRowValue(level?.Compound, level?.Sample, string.Join(".", split), level?.Sample, level?.Sample?.GetType(), true);
                 case "COMPOUND":
                     split.RemoveAt(0);
-                    return new MyDeconstructedRowValue(level?.Compound, level?.Compound, string.Join(".", split), level?.Compound, level.Compound.GetType(), true);
+                    return new MyDeconstructedRowValue(level?.Compound, level?.Compound, string.Join(".", split), level?.Compound, level?.Compound?.GetType(), true);
                 default:
                     // Any other first segment on a level returns null.
                     return null;

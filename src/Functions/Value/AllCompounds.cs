@@ -215,10 +215,10 @@ namespace ReviewSheet.Functions.Value
 
         public override bool GetGroupedArguments(int index, out int lowerIndex, out int upperIndex)
         {
-            // For criteria indexes the group spans three arguments; for index 5 the bounds are 3
-            // and 5.
-            lowerIndex = (index - 2) / 3 + 2;
-            upperIndex = (index - 2) / 3 + 4;
+            // For criteria indexes the group spans three arguments; for index 5 the bounds are 5
+            // and 7.
+            lowerIndex = (index - 2) / 3 * 3 + 2;
+            upperIndex = (index - 2) / 3 * 3 + 4;
 
             switch (index)
             {

@@ -249,10 +249,10 @@ namespace ReviewSheet.Functions.Value
 
         public override bool GetGroupedArguments(int index, out int lowerIndex, out int upperIndex)
         {
-            // For criteria indexes the group spans three arguments; for index 4 the bounds are 2
-            // and 4.
-            lowerIndex = (index - 1) / 3 + 1;
-            upperIndex = (index - 1) / 3 + 3;
+            // For criteria indexes the group spans three arguments; for index 4 the bounds are 4
+            // and 6.
+            lowerIndex = (index - 1) / 3 * 3 + 1;
+            upperIndex = (index - 1) / 3 * 3 + 3;
 
             switch (index)
             {

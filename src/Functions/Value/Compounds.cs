@@ -157,8 +157,8 @@ namespace ReviewSheet.Functions.Value
 
 		public override bool GetGroupedArguments(int index, out int lowerIndex, out int upperIndex)
 		{
-			lowerIndex = (index - 2) / 3 + 2;
-			upperIndex = (index - 2) / 3 + 4;
+			lowerIndex = (index - 2) / 3 * 3 + 2;
+			upperIndex = (index - 2) / 3 * 3 + 4;
 			// The sort field and data file stand alone; only the criteria triples are grouped.
 			if (index >= 0 && index < 2)
 			{

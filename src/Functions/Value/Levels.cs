@@ -160,8 +160,8 @@ namespace ReviewSheet.Functions.Value
 
 		public override bool GetGroupedArguments(int index, out int lowerIndex, out int upperIndex)
 		{
-			lowerIndex = (index - 3) / 3 + 3;
-			upperIndex = (index - 3) / 3 + 5;
+			lowerIndex = (index - 3) / 3 * 3 + 3;
+			upperIndex = (index - 3) / 3 * 3 + 5;
 			// The sort field, data file and compound stand alone; only the criteria triples are
 			// grouped.
 			if (index >= 0 && index < 3)

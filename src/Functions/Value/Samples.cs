@@ -55,7 +55,7 @@ namespace ReviewSheet.Functions.Value
             }
             catch
             {
-                IValuesArray resultArray = result.CreateValuesArray(0, 0);
+                IValuesArray resultArray = result.CreateValuesArray(1, 1);
                 resultArray[0, 0].SetValue(string.Empty);
                 result.SetValue(resultArray);
             }
@@ -136,8 +136,8 @@ namespace ReviewSheet.Functions.Value
         public override bool GetGroupedArguments(int index, out int lowerIndex, out int upperIndex)
         {
             // For index 1 this gives lower 1 and upper 3, the span of the first criteria group.
-            lowerIndex = (index - 1) / 3 + 1;
-            upperIndex = (index - 1) / 3 + 3;
+            lowerIndex = (index - 1) / 3 * 3 + 1;
+            upperIndex = (index - 1) / 3 * 3 + 3;
 
             // The sort argument stands alone and is never grouped.
             if (index == 0)

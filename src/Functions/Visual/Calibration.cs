@@ -22,7 +22,7 @@ namespace ReviewSheet.Functions.Visual
             var context = arguments.EvaluationContext;
             var dataFileNameArr = arguments[0].GetValueArray(context);
             var compoundNameArr = arguments[1].GetValueArray(context);
-            var hideAxis = ((IReadonlyPrimitiveValue) arguments[2]).GetLogical(context);
+            var hideAxis = arguments.Count > 2 && ((IReadonlyPrimitiveValue) arguments[2]).GetLogical(context);
 
             // Absolute sheet cell of this array element.
             var row = context.ContextRow + context.ArrayRowOffset;

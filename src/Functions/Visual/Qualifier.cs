@@ -59,7 +59,7 @@ namespace ReviewSheet.Functions.Visual
             // The selector is cut to an int, so 2.7 becomes 2.
             var qualifierId = (int) ((IReadonlyPrimitiveValue) arguments[2]).GetNumber(
                 context);
-            var hideAxis = ((IReadonlyPrimitiveValue) arguments[3]).GetLogical(context);
+            var hideAxis = arguments.Count > 3 && ((IReadonlyPrimitiveValue) arguments[3]).GetLogical(context);
 
             // Absolute sheet cell of this array element: for context row 5 and array row offset 2
             // it is row 7.

@@ -54,7 +54,7 @@ namespace ReviewSheet.Functions.Visual
             var context = arguments.EvaluationContext;
             var dataFileNameArr = arguments[0].GetValueArray(context);
 
-            var hideAxis = ((IReadonlyPrimitiveValue) arguments[1]).GetLogical(context);
+            var hideAxis = arguments.Count > 1 && ((IReadonlyPrimitiveValue) arguments[1]).GetLogical(context);
 
             // Absolute sheet cell of this array element, formed from the formula cell plus the
             // array offsets.

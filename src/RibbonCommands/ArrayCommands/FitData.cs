@@ -38,6 +38,7 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
                     {
                         return;
                     }
+                    reference = new FarPoint.Win.Spread.Model.CellRange(range.Row, range.Column, range.RowCount, range.ColumnCount);
                 }
 
                 ClearArray.DoClearArray(reviewSheetControl);

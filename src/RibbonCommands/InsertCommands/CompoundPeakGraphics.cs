@@ -30,8 +30,8 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
       if (row == 0)
         row++;
 
-      // Grows the sheet to fit; 25 samples in 3 columns need row + 8 + 10 rows.
-      ws.RowCount = System.Math.Max(ws.RowCount, row + (samples.Count / _colCount) + 10);
+      // Grows the sheet to fit, two rows per grid row; 25 samples in 3 columns need row + 16 + 10 rows.
+      ws.RowCount = System.Math.Max(ws.RowCount, row + 2 * (samples.Count / _colCount) + 10);
 
       int col = ws.ActiveCell.Column;
       if (col == 0)

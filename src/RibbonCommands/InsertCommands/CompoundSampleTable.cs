@@ -30,7 +30,7 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
 			if (r == 0) ++r;
 			// Grows the sheet so the table fits below the start row, with ten spare rows, and
 			// never shrinks it.
-			ws.RowCount = Math.Max(ws.RowCount, r + samples.Count + 10);
+			ws.RowCount = Math.Max(ws.RowCount, r + Math.Max(samples.Count, sampleRowCount) + 10);
 
 			int c = ws.ActiveCell.Column;
 			if (c == 0) ++c;

@@ -35,9 +35,9 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
 			//start one row down
 			int r = ws.ActiveCell.Row + 1;
 			if (r == 0) ++r;
-			// Each grid row uses two sheet rows, so this only roughly sizes the sheet; for example
-			// 10 compounds over 3 columns adds 3 + 10 rows.
-			ws.RowCount = Math.Max(ws.RowCount, r + compoundNames.Count/_colCount + 10);
+			// Each grid row uses two sheet rows; for example 10 compounds over 3 columns adds
+			// 6 + 10 rows.
+			ws.RowCount = Math.Max(ws.RowCount, r + 2 * (compoundNames.Count/_colCount) + 10);
 
 			int c = ws.ActiveCell.Column;
 			if (c == 0) ++c;
