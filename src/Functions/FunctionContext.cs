@@ -62,9 +62,9 @@ namespace ReviewSheet.Functions
                 MySample firstSample = reviewSheetControl.MyBatch.Samples.Values.FirstOrDefault();
                 if (firstSample != null)
                 {
-                    foreach (MyCompound c in firstSample.Compounds)
+                    foreach (MyCompound compound in firstSample.Compounds)
                     {
-                        CompoundDictionary.Add(c.CompoundID, c.CompoundName);
+                        CompoundDictionary.Add(compound.CompoundID, compound.CompoundName);
                     }
                 }
 
@@ -233,8 +233,8 @@ namespace ReviewSheet.Functions
             CellAddressAndMassHunterIds.TryGetValue((worksheet.Name, row, col), out var massHunterIds);
 
             ///Update the active compound or active datafile safely in the calculation chain
-            var activeDf = dataFileName;
-            var activeCond = compoundName;
+            var activeDataFileName = dataFileName;
+            var activeCompoundName = compoundName;
             // When the formula still names the current or first data file, the id already stored
             // for the cell is kept, so a cell bound to a specific sample keeps it while the
             // selection changes.
@@ -244,7 +244,7 @@ namespace ReviewSheet.Functions
                 string firstDataFile = _spreadSheet.GetFirstDataFileName();
                 if (dataFileName == currentDataFile || dataFileName == firstDataFile)
                 {
-                    activeDf = massHunterIds.id;
+                    activeDataFileName = massHunterIds.id;
                 }
             }
 
@@ -255,11 +255,11 @@ namespace ReviewSheet.Functions
                 string currentCompoundName = _spreadSheet.GetCurrentCompoundName();
                 if (compoundName == currentCompoundName)
                 {
-                    activeCond = massHunterIds.name;
+                    activeCompoundName = massHunterIds.name;
                 }
             }
 
-            CellAddressAndMassHunterIds[(worksheet.Name, row, col)] = (activeDf, activeCond);
+            CellAddressAndMassHunterIds[(worksheet.Name, row, col)] = (activeDataFileName, activeCompoundName);
         }
 
         /// <summary>
@@ -285,10 +285,10 @@ namespace ReviewSheet.Functions
             CellAddressAndMassHunterIds.Clear();
         }
 
-        public static (string id, string name) GetCellId(GrapeCity.Spreadsheet.IRange c)
+        public static (string id, string name) GetCellId(GrapeCity.Spreadsheet.IRange cell)
         {
             // Returns default, with both id and name null, for a cell that has no entry.
-            return CellAddressAndMassHunterIds.TryGetValue((c.Worksheet.Name, c.Row, c.Column), out var ids) ? ids : default;
+            return CellAddressAndMassHunterIds.TryGetValue((cell.Worksheet.Name, cell.Row, cell.Column), out var ids) ? ids : default;
         }
 
     }
