@@ -73,15 +73,15 @@ namespace ReviewSheet.Functions
         /// <returns>System.String.</returns>
         public string GetString(int row, int col)
         {
-            object obj = GetObject(row, col);
+            object value = GetObject(row, col);
             // Calc errors read as an empty string rather than their error text.
-            if (obj is GrapeCity.CalcEngine.CalcError)
+            if (value is GrapeCity.CalcEngine.CalcError)
             {
                 return string.Empty;
             }
             else
             {
-                return Convert.ToString(obj);
+                return Convert.ToString(value);
             }
         }
 
