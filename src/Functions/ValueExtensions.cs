@@ -41,9 +41,8 @@ namespace ReviewSheet.Functions
         /// <returns>ObjectTable.</returns>
         private static ObjectTable SingleValueToArray(this IValue value, IEvaluationContext ctx)
         {
-            var o = value.GetValue(ctx);
             var table = new ObjectTable(1, 1);
-            table.Objects[0, 0] = o;
+            table.Objects[0, 0] = value.GetValue(ctx);
             return table;
         }
 
@@ -55,7 +54,7 @@ namespace ReviewSheet.Functions
         /// <returns>ObjectTable.</returns>
         private static ObjectTable ValueArrayToArray(this IValue value, IEvaluationContext ctx)
         {
-            var array = value.GetValuesArray();
+            var cellValues = value.GetValuesArray();
             int columnCount = value.GetColumnCount(ctx);
             int rowCount = value.GetRowCount(ctx);
             var table = new ObjectTable(rowCount, columnCount);
@@ -63,14 +62,14 @@ namespace ReviewSheet.Functions
             {
                 for (int j = 0; j < columnCount; j++)
                 {
-                    table.Objects[i, j] = array[i, j].GetValue(ctx);
+                    table.Objects[i, j] = cellValues[i, j].GetValue(ctx);
                 }
             }
             return table;
         }
 
         /// <summary>
-        /// Fulls the address.
+        /// Gets the full address of the range.
         /// </summary>
         /// <param name="range">The range.</param>
         /// <returns>System.String.</returns>
@@ -92,8 +91,8 @@ namespace ReviewSheet.Functions
             // Size is inclusive at both ends: rows 2 to 4 give 3 rows.
             int rowCount = range.Row2 - range.Row + 1;
             int columnCount = range.Column2 - range.Column + 1;
-            var arrayValue = value.CreateValuesArray(rowCount, columnCount);
-            source.GetValue(ctx, range.Row, range.Column, range.Row2, range.Column2, arrayValue, true);
+            var cellValues = value.CreateValuesArray(rowCount, columnCount);
+            source.GetValue(ctx, range.Row, range.Column, range.Row2, range.Column2, cellValues, true);
             var objectTable = new ObjectTable(rowCount, columnCount);
             for (var i = 0; i < rowCount; i++)
             {
@@ -101,7 +100,7 @@ namespace ReviewSheet.Functions
                 {
                     // Empty cells become an empty string so callers formatting the values never
                     // get null.
-                    objectTable.Objects[i, j] = arrayValue[i, j].ValueType == PrimitiveValueType.Empty ? string.Empty : arrayValue[i, j].GetValue(ctx);
+                    objectTable.Objects[i, j] = cellValues[i, j].ValueType == PrimitiveValueType.Empty ? string.Empty : cellValues[i, j].GetValue(ctx);
                 }
             }
             return objectTable;
