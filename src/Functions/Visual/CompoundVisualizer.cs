@@ -18,7 +18,7 @@ namespace ReviewSheet.Functions.Visual
         /// </summary>
         protected override (int, int, string, string, int, bool, int) GetParameters()
         {
-            var imageParams = (
+            return (
                 VisualizationData.GetInt(0),
                 VisualizationData.GetInt(1),
                 VisualizationData.GetString(2),
@@ -26,13 +26,11 @@ namespace ReviewSheet.Functions.Visual
                 VisualizationData.GetInt(4),
                 VisualizationData.GetBool(5),
                 0);
-
-            return imageParams;
         }
 
         protected override void DrawTo(Graphics graphics, Rectangle imageRect, Rectangle cellRect, string worksheet, int row, int column)
         {
-            var (_, _, dataFileName, compoundName, qualId, _, _) = GetParameters();
+            var (_, _, dataFileName, compoundName, selector, _, _) = GetParameters();
 
             // Coordinates are stored again at draw time, since drawing can happen without a fresh
             // evaluation.
@@ -41,7 +39,7 @@ namespace ReviewSheet.Functions.Visual
             // the drawing and the IDs read below follow its current position.
             FunctionContext.QuantChromSpec.Item2.NavigateCompound(dataFileName, compoundName);
              
-            switch (qualId)
+            switch (selector)
             {
                 case 0:
                     FunctionContext.QuantChromSpec.Item1.DrawPeakChromatogramTo(graphics, imageRect, ChromatogramAutoScaleType.Auto, null, null);
@@ -55,7 +53,7 @@ namespace ReviewSheet.Functions.Visual
                     var compoundID = FunctionContext.QuantChromSpec.Item2.CompoundId;
                     // User numbers start at 1 and the table IDs at 0, so a stored -3 looks up
                     // qualifier ID 2.
-                    var qualifierID = (short)(Math.Abs(qualId) - 1); // convert from 1-based index
+                    var qualifierID = (short)(Math.Abs(selector) - 1); // convert from 1-based index
 
                     var dataSet = FunctionContext.QuantChromSpec.Item2.PresentationState.Context.BatchDataSet as QuantitationDataSet;
                     var qualifierRow = dataSet.TargetQualifier.FindByBatchIDSampleIDCompoundIDQualifierID(batchID, sampleID, compoundID, qualifierID);

@@ -19,7 +19,7 @@ namespace ReviewSheet.Functions.Visual
         /// </summary>
         protected override (int, int, string, string, int, bool, int) GetParameters()
         {
-            var imageParams = (
+            return (
                 VisualizationData.GetInt(0),
                 VisualizationData.GetInt(1),
                 VisualizationData.GetString(2),
@@ -27,8 +27,6 @@ namespace ReviewSheet.Functions.Visual
                 0,
                 VisualizationData.GetBool(3),
                 0);
-
-            return imageParams;
         }
 
         protected override void DrawTo(Graphics graphics, Rectangle imageRect, Rectangle cellRect, string worksheet, int row, int column)
