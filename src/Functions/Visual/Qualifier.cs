@@ -63,11 +63,11 @@ namespace ReviewSheet.Functions.Visual
 
             // Absolute sheet cell of this array element: for context row 5 and array row offset 2
             // it is row 7.
-            var indexRow = context.ContextRow + context.ArrayRowOffset;
-            var indexColumn = context.ContextColumn + context.ArrayColumnOffset;
+            var row = context.ContextRow + context.ArrayRowOffset;
+            var col = context.ContextColumn + context.ArrayColumnOffset;
 
             // Records the cell as one holding a picture, keyed by sheet name, row and column.
-            FunctionContext.VisualCells.Add((context.ReferenceSource.Name, indexRow, indexColumn));
+            FunctionContext.VisualCells.Add((context.ReferenceSource.Name, row, col));
 
             // The same offsets index both name arrays, so each array element gets the file and
             // compound in matching positions.
@@ -77,8 +77,8 @@ namespace ReviewSheet.Functions.Visual
             // Six slots, filled by SetParameters in the order CompoundVisualizer reads them.
             var visualData = new VisualizationData(ReviewSheetControl, 6);
 
-            FunctionContext.AddToMassHunterCoordinates(context, indexRow, indexColumn, dataFileName, compoundName);
-            SetParameters(visualData, context, indexRow, indexColumn, dataFileName, compoundName, qualifierId,
+            FunctionContext.AddToMassHunterCoordinates(context, row, col, dataFileName, compoundName);
+            SetParameters(visualData, context, row, col, dataFileName, compoundName, qualifierId,
                 hideAxis);
 
             result.SetValue(visualData);
@@ -90,7 +90,7 @@ namespace ReviewSheet.Functions.Visual
         }
 
         protected override void SetParameters(VisualizationData visualData, IEvaluationContext ctx, int row,
-            int col, string dataFileName, string compoundName, int qidBase1, bool hideAxis)
+            int col, string dataFileName, string compoundName, int selector, bool hideAxis)
         {
             visualData.Parameters[0].SetValue(ctx, row);
             visualData.Parameters[1].SetValue(ctx, col);
@@ -99,7 +99,7 @@ namespace ReviewSheet.Functions.Visual
             // The selector is stored negated; the visualizer treats 0 as the peak, 1 as all
             // qualifiers, and any other value as the qualifier numbered by its absolute value, so
             // 3 is stored as -3 and draws qualifier 3.
-            visualData.Parameters[4].SetValue((object) (-qidBase1), true);
+            visualData.Parameters[4].SetValue((object) (-selector), true);
             visualData.Parameters[5].SetValue((object) hideAxis, true);
         }
 
