@@ -57,7 +57,7 @@ namespace ReviewSheet.Functions.Visual
             var compoundNameArr = arguments[1].GetValueArray(context);
 
             // The selector is cut to an int, so 2.7 becomes 2.
-            var qualifierId = (int) ((IReadonlyPrimitiveValue) arguments[2]).GetNumber(
+            var selector = (int) ((IReadonlyPrimitiveValue) arguments[2]).GetNumber(
                 context);
             var hideAxis = arguments.Count > 3 && ((IReadonlyPrimitiveValue) arguments[3]).GetLogical(context);
 
@@ -78,7 +78,7 @@ namespace ReviewSheet.Functions.Visual
             var visualData = new VisualizationData(ReviewSheetControl, 6);
 
             FunctionContext.AddToMassHunterCoordinates(context, row, col, dataFileName, compoundName);
-            SetParameters(visualData, context, row, col, dataFileName, compoundName, qualifierId,
+            SetParameters(visualData, context, row, col, dataFileName, compoundName, selector,
                 hideAxis);
 
             result.SetValue(visualData);
