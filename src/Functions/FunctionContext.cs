@@ -79,7 +79,7 @@ namespace ReviewSheet.Functions
 
                 // Stored before the plots are rebuilt because AddToMassHunterCoordinates reads the
                 // current data file and compound through this control.
-                _spreadSheet = reviewSheetControl;
+                _reviewSheetControl = reviewSheetControl;
 
                 SaveMassHunterPlotSettings(reviewSheetControl);
 
@@ -147,10 +147,10 @@ namespace ReviewSheet.Functions
         /// The three plot controls are created once at 500 x 500 and reused; each call gives them a
         /// new DataNavigator over the current presentation state and reloads their configuration.
         /// </summary>
-        static void RecreatePlotControls(ReviewSheetControl spreadSheet)
+        static void RecreatePlotControls(ReviewSheetControl reviewSheetControl)
         {
-            _spreadSheet = spreadSheet;
-            var dataNavigator = (DataNavigator) spreadSheet.UiState._DataNavigator;
+            _reviewSheetControl = reviewSheetControl;
+            var dataNavigator = (DataNavigator) reviewSheetControl.UiState._DataNavigator;
             
             if (QuantChromSpec.Item1 == null)
             {
@@ -187,14 +187,14 @@ namespace ReviewSheet.Functions
             CalCurvePlot.InitConfiguration();
         }
 
-        static void SaveMassHunterPlotSettings(ReviewSheetControl spreadSheet)
+        static void SaveMassHunterPlotSettings(ReviewSheetControl reviewSheetControl)
         {
             // Settings of the visible panes are stored and saved first so the off-screen controls
             // read the same configuration in InitConfiguration.
-            spreadSheet.UiState._MainForm.ChromSpecPane.StoreSettings();
-            spreadSheet.UiState._MainForm.CalCurvePane.StoreSettings();
-            spreadSheet.UiState._MainForm.SampleDataPane.StoreSettings();
-            spreadSheet.UiState.SaveConfiguration();
+            reviewSheetControl.UiState._MainForm.ChromSpecPane.StoreSettings();
+            reviewSheetControl.UiState._MainForm.CalCurvePane.StoreSettings();
+            reviewSheetControl.UiState._MainForm.SampleDataPane.StoreSettings();
+            reviewSheetControl.UiState.SaveConfiguration();
         }
 
         public static SampleDataControl SampleDataControl;
@@ -202,7 +202,7 @@ namespace ReviewSheet.Functions
         public static (QuantChromSpecControl, DataNavigator) QuantChromSpec;
 
         //Worksheet cell addresses and MassHunter ids
-        static ReviewSheetControl _spreadSheet;
+        static ReviewSheetControl _reviewSheetControl;
         public static HashSet<(string, int, int)> VisualCells = new HashSet<(string, int, int)>();
         /// <summary>
         /// Key holds the sheet, row, column, three strings and the target size, so the same cell
@@ -240,8 +240,8 @@ namespace ReviewSheet.Functions
             // selection changes.
             if (massHunterIds.id != null)
             {
-                string currentDataFile = _spreadSheet.GetCurrentDataFileName();
-                string firstDataFile = _spreadSheet.GetFirstDataFileName();
+                string currentDataFile = _reviewSheetControl.GetCurrentDataFileName();
+                string firstDataFile = _reviewSheetControl.GetFirstDataFileName();
                 if (dataFileName == currentDataFile || dataFileName == firstDataFile)
                 {
                     activeDataFileName = massHunterIds.id;
@@ -252,7 +252,7 @@ namespace ReviewSheet.Functions
             // currently selected compound.
             if (massHunterIds.name != null)
             {
-                string currentCompoundName = _spreadSheet.GetCurrentCompoundName();
+                string currentCompoundName = _reviewSheetControl.GetCurrentCompoundName();
                 if (compoundName == currentCompoundName)
                 {
                     activeCompoundName = massHunterIds.name;
