@@ -24,10 +24,10 @@ namespace ReviewSheet.Batch
                 // relation names.
                 split.RemoveAt(split.Count - 1);
                 string relation;
-                bool r;
+                bool isRelation;
                 do
                 {
-                    r = false;
+                    isRelation = false;
                     relation = null;
                     // Consumes leading relations one at a time, each hop starting from the sample
                     // the previous hop reached, so "PREV.CALREF.Name" is the calibration reference
@@ -36,17 +36,17 @@ namespace ReviewSheet.Batch
                     {
                         relation = split.FirstOrDefault();
                         split.RemoveAt(0);
-                        retSample = sample.GetRelatedSample(relation, out r);
+                        retSample = sample.GetRelatedSample(relation, out isRelation);
                     }
 
-                    if (r)
+                    if (isRelation)
                     {
                         // A recognised relation with no target sample ends the lookup with an
                         // all-null result instead of reading from the starting sample.
                         if (retSample == null) return new MyDeconstructedRowValue(null, null, null, null, null, null);
-                        retSample = sample = retSample;
+                        sample = retSample;
                     }
-                } while (r);
+                } while (isRelation);
 
                 // Puts back the first segment that was not a relation name so it is not silently
                 // dropped.
@@ -102,13 +102,12 @@ namespace ReviewSheet.Batch
 
         public static MySample GetPrevious(this MySample sample, string sampleType = null)
         {
-            var retSample = sample;
-            if (retSample == null)
+            if (sample == null)
                 return null;
             // Picks the sample acquired most recently before this one; "PREV" ignores the sample
             // type. Samples with an equal AcqDateTime are excluded, and null is returned when none
             // is earlier.
-            return retSample.Batch.Samples.Values
+            return sample.Batch.Samples.Values
                 .Where(s => string.Equals(sampleType, "PREV", StringComparison.OrdinalIgnoreCase) || string.Equals(s.SampleTypeText, sampleType, StringComparison.OrdinalIgnoreCase))
                 .Where(s => s.AcqDateTime < sample.AcqDateTime)
                 .OrderBy(s => s.AcqDateTime).LastOrDefault();
@@ -128,11 +127,11 @@ namespace ReviewSheet.Batch
             var col = split.Last();
             split.RemoveAt(split.Count - 1);
 
-            Item obj = compound;
+            Item item = compound;
             int colIndex;
             if (split.Any())
             {
-                bool r;
+                bool isRelation;
                 var relation = split.First();
                 split.RemoveAt(0);
                 // 'Sample' is only honoured as the first segment; it switches the lookup to the
@@ -141,7 +140,7 @@ namespace ReviewSheet.Batch
                 {
                     itemTypeStr = "Sample";
                     nameDict = MySample.Names;
-                    obj = compound.Sample;
+                    item = compound.Sample;
                 }
                 else
                 {
@@ -157,14 +156,14 @@ namespace ReviewSheet.Batch
                     {
                         relation = split.First();
                         split.RemoveAt(0);
-                        var s = compound.Sample.GetRelatedSample(relation, out r); // send in the compounds' parent sample. For example, "CALREF.Compound[0].Sample.Name", calls the "Sample.CalibrationReferenceSample", not the compound's CalRef
-                        if (!r)
+                        var relatedSample = compound.Sample.GetRelatedSample(relation, out isRelation); // send in the compounds' parent sample. For example, "CALREF.Compound[0].Sample.Name", calls the "Sample.CalibrationReferenceSample", not the compound's CalRef
+                        if (!isRelation)
                         {
                             split.Insert(0, relation);
                             break;
                         }
 
-                        if (s == null) return new MyDeconstructedRowValue(null, null, null, null, null, null);
+                        if (relatedSample == null) return new MyDeconstructedRowValue(null, null, null, null, null, null);
                         // The last relation may be followed by a field path such as PEAK, so a
                         // next segment that is no relation also ends the relations.
                         var nextIsRelation = false;
@@ -173,10 +172,10 @@ namespace ReviewSheet.Batch
                         {
                             itemTypeStr = "Compound";
                             nameDict = MyCompound.Names;
-                            obj = outputCompound = compound = s.GetCompound(compound.CompoundName); // replace this compound w the related sample's corresponding compound. 
+                            item = outputCompound = compound = relatedSample.GetCompound(compound.CompoundName); // replace this compound w the related sample's corresponding compound. 
                             break;
                         }
-                    } while (split.Any()); // if we're on the last relation, we need to set the obj/output compound & break.
+                    } while (split.Any()); // if we're on the last relation, we need to set the item/output compound & break.
 
                     // The remaining optional segments are taken in fixed order: ISTD, then LEVEL,
                     // then a qualifier, then PEAK. A segment out of this order is pushed back and
@@ -191,7 +190,7 @@ namespace ReviewSheet.Batch
                             itemTypeStr = "Compound";
                             nameDict = MyCompound.Names;
                             outputCompound = compound;
-                            obj = compound = compound.Istd;
+                            item = compound = compound.Istd;
                         }
                         else
                         {
@@ -207,7 +206,7 @@ namespace ReviewSheet.Batch
                             {
                                 itemTypeStr = "Level";
                                 nameDict = MyLevel.Names;
-                                obj = compound.Level;
+                                item = compound.Level;
                             }
                             else
                             {
@@ -220,7 +219,7 @@ namespace ReviewSheet.Batch
                                 relation = split.First();
                                 split.RemoveAt(0);
                                 // A qualifier segment is Q or q followed by a 1-based number, so
-                                // "Q2" reads qualifier index 1. A non-numeric suffix leaves obj
+                                // "Q2" reads qualifier index 1. A non-numeric suffix leaves item
                                 // unchanged while the lookup switches to qualifier names.
                                 switch (relation[0])
                                 {
@@ -229,7 +228,7 @@ namespace ReviewSheet.Batch
                                         itemTypeStr = "Qualifier";
                                         nameDict = MyQualifier.Names;
                                         if (int.TryParse(relation.Substring(1), out var index))
-                                            obj = compound.GetQualifier(index - 1);
+                                            item = compound.GetQualifier(index - 1);
                                         break;
                                     default:
                                         split.Insert(0, relation);
@@ -250,12 +249,12 @@ namespace ReviewSheet.Batch
                                             case "Compound":
                                                 itemTypeStr = "Peak";
                                                 nameDict = MyPeak.Names;
-                                                obj = (obj as MyCompound)?.Peak;
+                                                item = (item as MyCompound)?.Peak;
                                                 break;
                                             case "Qualifier":
                                                 itemTypeStr = "PeakQualifier";
                                                 nameDict = MyPeakQualifier.Names;
-                                                obj = (obj as MyQualifier)?.PeakQualifier;
+                                                item = (item as MyQualifier)?.PeakQualifier;
                                                 break;
                                         }
                                     }
@@ -284,9 +283,9 @@ namespace ReviewSheet.Batch
             }
             else
             {
-                // obj may be null when a relation target is missing, which yields a null value and
+                // item may be null when a relation target is missing, which yields a null value and
                 // type but keeps the column name.
-                return new MyDeconstructedRowValue(outputCompound, obj, col, obj?.Values[colIndex], obj?.GetValueType(colIndex), null);
+                return new MyDeconstructedRowValue(outputCompound, item, col, item?.Values[colIndex], item?.GetValueType(colIndex), null);
             }
         }
 
