@@ -158,14 +158,14 @@ namespace ReviewSheet.Batch
                         && string.Equals(l.Compound?.CompoundName, compoundName, StringComparison.OrdinalIgnoreCase));
             }
 
-            string text = levelIdOrCalibrationFile.Trim();
-            var list = candidates.ToList();
-            var level = list.FirstOrDefault(l => l.LevelID.ToString(CultureInfo.InvariantCulture) == text);
-            if (level == null && TryNormalizeLevelId(text, out short levelId))
+            string levelIdOrFile = levelIdOrCalibrationFile.Trim();
+            var levels = candidates.ToList();
+            var level = levels.FirstOrDefault(l => l.LevelID.ToString(CultureInfo.InvariantCulture) == levelIdOrFile);
+            if (level == null && TryNormalizeLevelId(levelIdOrFile, out short levelId))
             {
-                level = list.FirstOrDefault(l => l.LevelID == levelId);
+                level = levels.FirstOrDefault(l => l.LevelID == levelId);
             }
-            return level ?? list.FirstOrDefault(l => IsCalibrationFile(l, text));
+            return level ?? levels.FirstOrDefault(l => IsCalibrationFile(l, levelIdOrFile));
         }
 
         /// <summary>
