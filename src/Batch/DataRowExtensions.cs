@@ -16,7 +16,7 @@ namespace ReviewSheet.Batch
             {
                 return false;
             }
-            return !new[] { DataRowState.Detached, DataRowState.Deleted }.Contains<DataRowState>(dataRow.RowState);
+            return !new[] { DataRowState.Detached, DataRowState.Deleted }.Contains(dataRow.RowState);
         }
     }
 }

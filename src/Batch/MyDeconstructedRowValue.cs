@@ -35,12 +35,12 @@ namespace ReviewSheet.Batch
             // rather than an empty result.
             switch (row)
             {
-                case MySample _:
-                    return ((MySample)row).GetRelatedValue(ctx, fullColName);
-                case MyCompound _:
-                    return ((MyCompound)row).GetRelatedValue(ctx, fullColName);
-                case MyLevel _:
-                    return ((MyLevel)row).GetRelatedValue(ctx, fullColName);
+                case MySample sample:
+                    return sample.GetRelatedValue(ctx, fullColName);
+                case MyCompound compound:
+                    return compound.GetRelatedValue(ctx, fullColName);
+                case MyLevel level:
+                    return level.GetRelatedValue(ctx, fullColName);
                 default:
                     return null;
             }
