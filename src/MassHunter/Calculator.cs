@@ -150,9 +150,9 @@ namespace ReviewSheet.MassHunter
                 try
                 {
                     double[][] design = used.Select(p => quadratic ? new[] { p.x, p.x * p.x } : new[] { p.x }).ToArray();
-                    double[] p = WeightedRegression.Weighted(design, used.Select(u => u.y).ToArray(), used.Select(u => u.w).ToArray(), !force);
+                    double[] parameters = WeightedRegression.Weighted(design, used.Select(u => u.y).ToArray(), used.Select(u => u.w).ToArray(), !force);
                     int i = force ? 0 : 1;
-                    var curve = new Curve { _a = force ? 0 : p[0], _b = p[i], _c = quadratic ? p[i + 1] : 0 };
+                    var curve = new Curve { _a = force ? 0 : parameters[0], _b = parameters[i], _c = quadratic ? parameters[i + 1] : 0 };
                     return double.IsNaN(curve._a + curve._b + curve._c) || double.IsInfinity(curve._a + curve._b + curve._c) ? null : curve;
                 }
                 catch (Exception)
