@@ -117,7 +117,6 @@ namespace ReviewSheet.Batch
         public static MyDeconstructedRowValue GetRelatedValue(this MyCompound compound, IEvaluationContext ctx, string fullColName)
         {
             var outputCompound = compound;
-            _ = compound.Batch;
             string itemTypeStr = "Compound";
             var nameDict = MyCompound.Names;
             var split = new List<string>(fullColName.Split('.'));
