@@ -22,7 +22,7 @@ namespace ReviewSheet.RibbonCommands.HideIfCommands
                     return;
                 }
 
-                var workSheel = ((Worksheet)sheet.AsWorksheet());
+                var worksheet = ((Worksheet)sheet.AsWorksheet());
 
                 var undoCells = new List<CellState>();
                 // A "HIDE" marker text always goes into cell A1, together with the formulas.
@@ -43,7 +43,7 @@ namespace ReviewSheet.RibbonCommands.HideIfCommands
                     {
                         // Relative A1 address of the column's selected cells. For example, rows 2
                         // to 4 of column 3 give "D3:D5".
-                        var range = workSheel.Range(new Reference(selection.Row, column, selection.Row+selection.RowCount-1, column));
+                        var range = worksheet.Range(new Reference(selection.Row, column, selection.Row+selection.RowCount-1, column));
                         undoCells.Add(new CellState{Column = column, Row = 0, Formula = $"MH.{function}({range.Address(false, false, ReferenceStyle.A1, false, null)})", HasArray = false, HasFormula = true, HasSpill = false, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Bottom});
                     }
                 }
@@ -56,16 +56,16 @@ namespace ReviewSheet.RibbonCommands.HideIfCommands
 
                     for (var row = selection.Row; row < selection.Row + selection.RowCount; row++)
                     {
-                        var range = workSheel.Range(new Reference(row, selection.Column, row, selection.Column + selection.ColumnCount - 1));
+                        var range = worksheet.Range(new Reference(row, selection.Column, row, selection.Column + selection.ColumnCount - 1));
                         undoCells.Add(new CellState{Column = 0, Row = row, Formula = $"MH.{function}({range.Address(false, false, ReferenceStyle.A1, false, null)})", HasArray = false, HasFormula = true, HasSpill = false, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Bottom});
                     }
                 }
                 {
-                    var selectionAfter = workSheel.Selection;
+                    var selectionAfter = worksheet.Selection;
 
                     // The marker and all the formulas go in as one CellCommand, so a single undo
                     // reverts every cell.
-                    var command = new CellCommand(workSheel, undoCells, selectionAfter);
+                    var command = new CellCommand(worksheet, undoCells, selectionAfter);
                     reviewSheetControl.Spread.UndoManager.Execute(command);
                     
                     selectionAfter.Select();
