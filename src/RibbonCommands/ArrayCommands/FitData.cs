@@ -12,9 +12,9 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
             {
                 var calcService = reviewSheetControl.Spread.AsWorkbook().WorkbookSet;
                 var sheet = reviewSheetControl.Spread.ActiveSheet;
-                var spread = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
-                var actualSelection = spread?.ActiveCell;
-                if (actualSelection == null)
+                var worksheet = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
+                var activeCell = worksheet?.ActiveCell;
+                if (activeCell == null)
                 {
                     return;
                 }
@@ -22,11 +22,11 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
                 // ReSharper disable once UnusedVariable
                 var sheetRange = sheet.GetSelection(0);                
 
-                var formula = sheet.GetFormulaArray(actualSelection.Row, actualSelection.Column,
+                var formula = sheet.GetFormulaArray(activeCell.Row, activeCell.Column,
                     out var reference);
                 if (formula == null)
                 {
-                    var range = spread.GetDynamicArrayRange(actualSelection.Row, actualSelection.Column,
+                    var range = worksheet.GetDynamicArrayRange(activeCell.Row, activeCell.Column,
                         false, false);
                     if (range.IsEmpty())
                     {
@@ -45,10 +45,10 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
                 
                 // The formula is evaluated once to learn its result size. For example, a 4×2
                 // result fills 4 rows and 2 columns from the active cell.
-                var value = calcService.CalculationEngine.Evaluate(formula, spread, new CellReference(reference.Row, reference.Column));
+                var value = calcService.CalculationEngine.Evaluate(formula, worksheet, new CellReference(reference.Row, reference.Column));
 
                 var selectionOfCells =
-                    sheet.Cells[actualSelection.Row, actualSelection.Column, actualSelection.Row + value.GetRowCount(calcService.CalculationEngine.EvaluationContext) - 1, actualSelection.Column + value.GetColumnCount(calcService.CalculationEngine.EvaluationContext) - 1];
+                    sheet.Cells[activeCell.Row, activeCell.Column, activeCell.Row + value.GetRowCount(calcService.CalculationEngine.EvaluationContext) - 1, activeCell.Column + value.GetColumnCount(calcService.CalculationEngine.EvaluationContext) - 1];
                 selectionOfCells.FormulaArray = formula;
 
                 // Selects the array that was just written.

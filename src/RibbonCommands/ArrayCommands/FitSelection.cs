@@ -18,9 +18,9 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
         {
             {
                 var sheet = reviewSheetControl.Spread.ActiveSheet;
-                var spread = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
-                var actualSelection = spread?.ActiveCell;
-                if (actualSelection == null)
+                var worksheet = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
+                var activeCell = worksheet?.ActiveCell;
+                if (activeCell == null)
                 {
                     return;
                 }
@@ -30,11 +30,11 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
                 // selection.
                 var selection = sheet.GetSelection(0);                
 
-                var formula = sheet.GetFormulaArray(actualSelection.Row, actualSelection.Column,
+                var formula = sheet.GetFormulaArray(activeCell.Row, activeCell.Column,
                     out var reference);
                 if (formula == null)
                 {
-                    var range = spread.GetDynamicArrayRange(actualSelection.Row, actualSelection.Column,
+                    var range = worksheet.GetDynamicArrayRange(activeCell.Row, activeCell.Column,
                         false, false);
                     if (range.IsEmpty())
                     {

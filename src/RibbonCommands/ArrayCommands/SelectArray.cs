@@ -21,19 +21,19 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
         {
             {
                 var sheet = reviewSheetControl.Spread.ActiveSheet;
-                var spread = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
-                var actualSelection = spread?.ActiveCell;
-                if (actualSelection == null)
+                var worksheet = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
+                var activeCell = worksheet?.ActiveCell;
+                if (activeCell == null)
                 {
                     return;
                 }
                 
                 // A legacy array formula is tried first. If there is none, the dynamic spill range
                 // is used.
-                var formula = sheet.GetFormulaArray(actualSelection.Row, actualSelection.Column, out var reference);
+                var formula = sheet.GetFormulaArray(activeCell.Row, activeCell.Column, out var reference);
                 if (formula == null)
                 {
-                    var range = spread.GetDynamicArrayRange(actualSelection.Row, actualSelection.Column, false, false);
+                    var range = worksheet.GetDynamicArrayRange(activeCell.Row, activeCell.Column, false, false);
                     // If the cell is in neither kind of array, the current selection stays as it
                     // is.
                     if (range.IsEmpty())
