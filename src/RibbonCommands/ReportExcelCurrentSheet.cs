@@ -8,7 +8,7 @@ namespace ReviewSheet.RibbonCommands
     {
       public override void Do(ReviewSheetControl reviewSheetControl)
       {
-          ExcelExporter pdfExporter = new ExcelExporter(reviewSheetControl)
+          ExcelExporter excelExporter = new ExcelExporter(reviewSheetControl)
           {
               OpenFile = true,
               OpenFolder = false,
@@ -16,7 +16,7 @@ namespace ReviewSheet.RibbonCommands
         // Same report as the PDF command, limited to the active sheet's batch table, written
         // through the Excel exporter and opened afterwards.
         reviewSheetControl.Report<MyBatch>(
-          pdfExporter,
+          excelExporter,
           new[]{ TableName.Batch.ToString() },
           new[] { reviewSheetControl.CurrentSheetName },
           reportTableFilter: null,
