@@ -20,7 +20,7 @@ namespace ReviewSheet.RibbonCommands.Utilities
                 var spread = reviewSheetControl.Spread;
                 var methodCompoundNames = FunctionContext.GetMethodCompoundNames();
                 // A set, so repeated cell texts are counted once. Empty cells are ignored.
-                var copyCompoundNames = new HashSet<string>();
+                var selectedTexts = new HashSet<string>();
                 var actualSelection = spread.AsWorkbook().ActiveSheet.Selection;
 
                 for (var row = 0; row < actualSelection.RowCount; row++)
@@ -30,24 +30,24 @@ namespace ReviewSheet.RibbonCommands.Utilities
                         var cellText = actualSelection[row, column].Text;
                         if (!string.IsNullOrEmpty(cellText))
                         {
-                            copyCompoundNames.Add(cellText);
+                            selectedTexts.Add(cellText);
                         }
                     }
                 }
 
                 // Except also removes repeated method names, so each new name is copied once.
-                var risingCompoundNames = methodCompoundNames.Except(copyCompoundNames).ToList();
+                var newCompoundNames = methodCompoundNames.Except(selectedTexts).ToList();
                 // If nothing is new, the clipboard is not changed.
-                if (!risingCompoundNames.Any())
+                if (!newCompoundNames.Any())
                 {
                     MessageBox.Show(@"No new compounds", AddIn.ProductName, MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return;
                 }
 
-                MessageBox.Show($@"New compounds on the clipboard: {risingCompoundNames.Count}", AddIn.ProductName,
+                MessageBox.Show($@"New compounds on the clipboard: {newCompoundNames.Count}", AddIn.ProductName,
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
-                Clipboard.SetText(string.Join(Environment.NewLine, risingCompoundNames));
+                Clipboard.SetText(string.Join(Environment.NewLine, newCompoundNames));
             }
         }
     }
