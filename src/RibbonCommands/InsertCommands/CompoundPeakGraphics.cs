@@ -49,21 +49,21 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
       // Leaves a gap between the compound name cell and the first sample row.
       row += 2;
 
-      int iCount = 0;
-      int cf = col;
-      int rf = row;
+      int sampleIndex = 0;
+      int gridColumn = col;
+      int gridRow = row;
       // Each sample uses two rows: its name, then a 100-high graphic below that reads it.
-      while (iCount < samples.Count)
+      while (sampleIndex < samples.Count)
       {
-        sheet.Rows[rf + 1].Height = 100;
-        var referenceItem = ws.Cells[rf, cf];
-        referenceItem.Value = samples[iCount++];
+        sheet.Rows[gridRow + 1].Height = 100;
+        var sampleNameCell = ws.Cells[gridRow, gridColumn];
+        sampleNameCell.Value = samples[sampleIndex++];
 
-        var newFormula = ws.Cells[rf + 1, cf];
-        newFormula.Formula = string.Format(
+        var graphicCell = ws.Cells[gridRow + 1, gridColumn];
+        graphicCell.Formula = string.Format(
 
           "=VF.Compound({0}{1}{2}{3}{4}{5}{6})", 
-          referenceItem.Address(true), 
+          sampleNameCell.Address(true), 
           ReviewSheetControl.ListSeparator, 
           compoundName.Address(true, true), 
           ReviewSheetControl.ListSeparator, 
@@ -72,10 +72,10 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
           true);
 
         // Wraps after _colCount cells, moving down two rows for the next name and graphic pair.
-        if (++cf - col == _colCount)
+        if (++gridColumn - col == _colCount)
         {
-          cf = col;
-          rf+=2;
+          gridColumn = col;
+          gridRow+=2;
         }
       }
       // Repaint is deferred until the inserted cells are in place.
