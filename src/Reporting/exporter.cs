@@ -54,11 +54,11 @@ namespace ReviewSheet.Reporting
                     {
                         for (int colIndex = 0; colIndex < range.Columns.Count; colIndex++)
                         {
-                            IRange r = range.Cells[rowIndex, colIndex];
-                            content.Append(r.FormattedValue);
+                            IRange cell = range.Cells[rowIndex, colIndex];
+                            content.Append(cell.FormattedValue);
                             // The separator goes only between columns, so each row has one fewer
                             // tab than cells and no trailing tab.
-                            if (colIndex < range.Columns.Count - 1L) content.Append(Separator);
+                            if (colIndex < range.Columns.Count - 1) content.Append(Separator);
                         }
                         content.AppendLine();
                     }
@@ -124,8 +124,6 @@ namespace ReviewSheet.Reporting
                 Process.Start(new ProcessStartInfo(fileName) { Verb = "Print" });
             if (OpenFile)
             {
-                var info = new ProcessStartInfo(fileName);
-                info.Verb = "Open";
                 Process.Start(fileName);
             }
         }
