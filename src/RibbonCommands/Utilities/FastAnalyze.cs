@@ -39,10 +39,10 @@ namespace ReviewSheet.RibbonCommands.Utilities
         private static void AddConcentrationByHighestLevelFields(ReviewSheetControl reviewSheet)
         {
             {
-                var compoundNumbers = reviewSheet.MyBatch.Compounds.Where(c => c.Value.Peak != null).GroupBy(c => ((MyCompound) c.Value).CompoundID)
+                var compoundsById = reviewSheet.MyBatch.Compounds.Where(c => c.Value.Peak != null).GroupBy(c => c.Value.CompoundID)
                     .ToList();
 
-                foreach (var setOfCompounds in compoundNumbers)
+                foreach (var setOfCompounds in compoundsById)
                 {
                     var compoundWithData = setOfCompounds.First();
                     var reference = compoundWithData.Value.CalibrationReferenceCompound;
@@ -100,13 +100,13 @@ namespace ReviewSheet.RibbonCommands.Utilities
                             }
 
                             // Proportional estimate. For example, 0.5 × 10 / 5 gives 1.
-                            var x = area * refConc / refArea;
-                            compound.Value.Peak.CalculatedConcentrationByHighestLevel = x;
+                            var estimate = area * refConc / refArea;
+                            compound.Value.Peak.CalculatedConcentrationByHighestLevel = estimate;
                             // The result is flagged AboveCurve when an estimate exists but the
                             // regular calculated concentration is missing or not positive.
-                            compound.Value.Peak.AboveCurve = x != null && (peakRow.IsCalculatedConcentrationNull() || peakRow.CalculatedConcentration <= 0);
+                            compound.Value.Peak.AboveCurve = estimate != null && (peakRow.IsCalculatedConcentrationNull() || peakRow.CalculatedConcentration <= 0);
 
-                            compound.Value.Peak.FinalConcentrationByHighestLevel = x * compound.Value.Row.Multiplier;
+                            compound.Value.Peak.FinalConcentrationByHighestLevel = estimate * compound.Value.Row.Multiplier;
                         }
                         catch (RowNotInTableException)
                         {
@@ -138,8 +138,8 @@ namespace ReviewSheet.RibbonCommands.Utilities
 
             foreach (var byCompound in reviewSheet.MyBatch.Levels.GroupBy(l => l.Value.Compound).ToList())
             {
-                var residualCompounds = byCompound.Where(l => l.Value.LevelEnable && l.Value.CalibrationType == CalibrationType.Calibration && l.Value.ResidualConcentration!=null).ToList();
-                var max = residualCompounds.Any() ? residualCompounds.Max(l => l.Value.ResidualConcentration) : null;
+                var residualLevels = byCompound.Where(l => l.Value.LevelEnable && l.Value.CalibrationType == CalibrationType.Calibration && l.Value.ResidualConcentration!=null).ToList();
+                var max = residualLevels.Any() ? residualLevels.Max(l => l.Value.ResidualConcentration) : null;
                 byCompound.Key.MaximumResidualConcentration = max;
             }
         }
