@@ -31,15 +31,15 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
           CellItem(row++, col, "AnalysisTimeStamp",       "Analyzed", StarterStyles.DateTime, hAlign);
           CellItem(row++, col, "AnalystName",             "Analyzer", StarterStyles.Default,  hAlign);
 
-          // Writes key, bold label and value across three cells from column e; the value cell
+          // Writes key, bold label and value across three cells from column c; the value cell
           // merges ten columns.
-          void CellItem(int r, int e, string columnName, string friendlyName, StarterStyles style, HorizontalAlignment horizontalAlignment)
+          void CellItem(int r, int c, string columnName, string friendlyName, StarterStyles style, HorizontalAlignment horizontalAlignment)
           {
-              ws.Cells[r, e++].Value = columnName;
-              var column = ws.Cells[r, e++];
-              column.Value = friendlyName;
-              column.Font.Bold = true;
-              var item = ws.Cells[r, e++];
+              ws.Cells[r, c++].Value = columnName;
+              var friendlyNameCell = ws.Cells[r, c++];
+              friendlyNameCell.Value = friendlyName;
+              friendlyNameCell.Font.Bold = true;
+              var item = ws.Cells[r, c++];
               // Offset -2 points back at the key cell, so the formula reads the key text.
               item.Formula = "=MH.Batch(" + item.Offset( 0, -2).Address() + ")";
               item.Resize(1, 10).Merge();

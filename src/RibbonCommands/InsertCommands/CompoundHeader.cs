@@ -38,9 +38,9 @@ namespace ReviewSheet.RibbonCommands.InsertCommands
       IRange FxTarget(int r, int c, string columnName, string friendlyName, StarterStyles style, HorizontalAlignment horizontalAlignment, string formula = null)
       {
         ws.Cells[r, c++].Value = columnName;
-        var column = ws.Cells[r, c++];
-        column.Value = friendlyName;
-        column.Font.Bold = true;
+        var friendlyNameCell = ws.Cells[r, c++];
+        friendlyNameCell.Value = friendlyName;
+        friendlyNameCell.Font.Bold = true;
         var item = ws.Cells[r, c++];
         // Later rows look up their key through the name cell, the data file cell and the compound
         // cell, joined by the locale list separator.
