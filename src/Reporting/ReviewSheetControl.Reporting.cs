@@ -23,7 +23,7 @@ namespace ReviewSheet
             Func<string, bool> reportTableFilter = null, IProgress<int> progress = null,
             string additionalFolder = null, string command = null)
         {
-            var list = items.Where(i => reportTableFilter == null || reportTableFilter(i)).ToList();
+            var reportItems = items.Where(i => reportTableFilter == null || reportTableFilter(i)).ToList();
             var openFolder = exporter.OpenFolder;
             var activeSheetIndex = Spread.ActiveSheetIndex;
             var saved = new MemoryStream();
@@ -31,17 +31,17 @@ namespace ReviewSheet
 
             try
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < reportItems.Count; i++)
                 {
-                    if (typeof(T) == typeof(MySample)) CurrentDataFileNameOverride = list[i];
-                    else if (typeof(T) == typeof(MyCompound)) CurrentCompoundNameOverride = list[i];
+                    if (typeof(T) == typeof(MySample)) CurrentDataFileNameOverride = reportItems[i];
+                    else if (typeof(T) == typeof(MyCompound)) CurrentCompoundNameOverride = reportItems[i];
                     Calculate();
 
                     // The folder is opened once, after the last file.
-                    exporter.OpenFolder = openFolder && i == list.Count - 1;
+                    exporter.OpenFolder = openFolder && i == reportItems.Count - 1;
                     try
                     {
-                        exporter.Export(list[i], sheetNames, additionalFolder, command);
+                        exporter.Export(reportItems[i], sheetNames, additionalFolder, command);
                     }
                     finally
                     {
@@ -51,7 +51,7 @@ namespace ReviewSheet
                         Spread.ActiveSheetIndex = activeSheetIndex;
                     }
 
-                    progress?.Report((i + 1) * 100 / list.Count);
+                    progress?.Report((i + 1) * 100 / reportItems.Count);
                 }
             }
             finally
