@@ -224,11 +224,11 @@ namespace ReviewSheet
         {
             try
             {
-                ReviewSheetControl trend = AddIn.ReviewSheetControl;
-                if (trend?.MyBatch != null)
+                ReviewSheetControl reviewSheetControl = AddIn.ReviewSheetControl;
+                if (reviewSheetControl?.MyBatch != null)
                 {
-                    FunctionContext.TryRefreshBatchSnapshots(trend);
-                    return trend.MyBatch;
+                    FunctionContext.TryRefreshBatchSnapshots(reviewSheetControl);
+                    return reviewSheetControl.MyBatch;
                 }
 
                 Agilent.MassSpectrometry.DataAnalysis.Quantitative.UIScriptIFImpls.UIState uiState = AddIn.UiState;
@@ -239,9 +239,9 @@ namespace ReviewSheet
                 }
 
                 Batch.MyBatch batch = new Batch.MyBatch(bds, bds.GetFullBatchFilePath(uiState.CurrentBatchId));
-                if (trend != null)
+                if (reviewSheetControl != null)
                 {
-                    trend.MyBatch = batch;
+                    reviewSheetControl.MyBatch = batch;
                 }
                 return batch;
             }
@@ -457,19 +457,19 @@ namespace ReviewSheet
                         continue;
                     }
 
-                    iGRow iRow = _grid.Rows.Add();
+                    iGRow gridRow = _grid.Rows.Add();
                     // A missing or unreadable id reads as 0 and is looked up with that value.
                     short batchId = GetInt16(row, "BatchID");
                     short sampleId = GetInt16(row, "SampleID");
                     short compoundId = GetInt16(row, "CompoundID");
-                    iRow.Cells[CompoundNameKey].Value = LookupName(compoundNames, batchId, sampleId, compoundId);
-                    iRow.Cells[DataFileNameKey].Value = LookupName(dataFileNames, batchId, sampleId, -1);
+                    gridRow.Cells[CompoundNameKey].Value = LookupName(compoundNames, batchId, sampleId, compoundId);
+                    gridRow.Cells[DataFileNameKey].Value = LookupName(dataFileNames, batchId, sampleId, -1);
 
                     for (int i = 0; i < calibrationTable.Columns.Count && i < values.Length; i++)
                     {
                         object value = values[i];
                         // DBNull is shown as an empty cell.
-                        iRow.Cells[ColumnKey(calibrationTable.Columns[i].ColumnName)].Value =
+                        gridRow.Cells[ColumnKey(calibrationTable.Columns[i].ColumnName)].Value =
                             value == DBNull.Value ? null : value;
                     }
                 }
@@ -508,37 +508,37 @@ namespace ReviewSheet
                 return;
             }
 
-            QuantitationDataSet qDs = bds;
-            if (qDs == null)
+            QuantitationDataSet dataSet = bds;
+            if (dataSet == null)
             {
                 return;
             }
 
             try
             {
-                qDs.GetCalibrationRows();
+                dataSet.GetCalibrationRows();
             }
             catch
             {
             }
 
-            if (qDs.Calibration != null && qDs.Calibration.Rows.Count > 0)
+            if (dataSet.Calibration != null && dataSet.Calibration.Rows.Count > 0)
             {
                 return;
             }
 
             try
             {
-                if (qDs.TargetCompound == null)
+                if (dataSet.TargetCompound == null)
                 {
                     return;
                 }
 
-                foreach (QuantitationDataSet.TargetCompoundRow targetRow in qDs.TargetCompound)
+                foreach (QuantitationDataSet.TargetCompoundRow targetRow in dataSet.TargetCompound)
                 {
                     if (IsUsableRow(targetRow))
                     {
-                        qDs.GetCalibrationRowsForCompound(targetRow);
+                        dataSet.GetCalibrationRowsForCompound(targetRow);
                     }
                 }
             }
