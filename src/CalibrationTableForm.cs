@@ -735,9 +735,8 @@ namespace ReviewSheet
                 return true;
             }
 
-            if (value is CalType)
+            if (value is CalType calType)
             {
-                CalType calType = (CalType)value;
                 return calType == CalType.Method;
             }
 
