@@ -22,37 +22,37 @@ namespace ReviewSheet.Functions.Value
 		{
 			IEvaluationContext evaluationContext = arguments.EvaluationContext;
 			string propertyName = arguments[0].GetText(evaluationContext, true) ?? "";
-			ObjectTable valueArray = arguments[1].GetValueArray(evaluationContext);
-			ObjectTable valueArray2 = arguments[2].GetValueArray(evaluationContext);
+			ObjectTable dataFileNames = arguments[1].GetValueArray(evaluationContext);
+			ObjectTable compoundNames = arguments[2].GetValueArray(evaluationContext);
 			// The fourth argument is either a TRUE/FALSE flag or a LevelID or calibration standard
-			// name. The flag variable records which one was read.
+			// name. fourthArgIsFlag records which one was read.
 			bool hasLevelIdOrCalArg = arguments.Count >= 4;
 			bool calOnlyByFlag = false;
-			bool flag = hasLevelIdOrCalArg && TryGetBooleanFlag(arguments[3], evaluationContext, out calOnlyByFlag);
-			ObjectTable objectTable = null;
+			bool fourthArgIsFlag = hasLevelIdOrCalArg && TryGetBooleanFlag(arguments[3], evaluationContext, out calOnlyByFlag);
+			ObjectTable levelIdsOrCalFiles = null;
 			// Only a non-boolean fourth argument is read as a per-cell table.
-			if (hasLevelIdOrCalArg && !flag)
+			if (hasLevelIdOrCalArg && !fourthArgIsFlag)
 			{
-				objectTable = arguments[3].GetValueArray(evaluationContext);
+				levelIdsOrCalFiles = arguments[3].GetValueArray(evaluationContext);
 			}
-			(int rowCount, int colCount) = ((objectTable == null) ? ObjectTable.GetMaxSize(valueArray, valueArray2) : ObjectTable.GetMaxSize(valueArray, valueArray2, objectTable));
+			(int rowCount, int colCount) = ((levelIdsOrCalFiles == null) ? ObjectTable.GetMaxSize(dataFileNames, compoundNames) : ObjectTable.GetMaxSize(dataFileNames, compoundNames, levelIdsOrCalFiles));
 			IValuesArray valuesArray = result.CreateValuesArray(rowCount, colCount);
 			for (int i = 0; i < rowCount; i++)
 			{
-				int num = evaluationContext.ContextRow + i;
+				int sheetRow = evaluationContext.ContextRow + i;
 				for (int j = 0; j < colCount; j++)
 				{
-					int num2 = evaluationContext.ContextColumn + j;
-					string text = valueArray.GetString(i, j);
+					int sheetColumn = evaluationContext.ContextColumn + j;
+					string dataFileName = dataFileNames.GetString(i, j);
 					// A blank data file cell falls back to the current data file.
-					if (string.IsNullOrWhiteSpace(text))
+					if (string.IsNullOrWhiteSpace(dataFileName))
 					{
-						text = ReviewSheetControl.GetCurrentDataFileName();
+						dataFileName = ReviewSheetControl.GetCurrentDataFileName();
 					}
-					string text2 = valueArray2.GetString(i, j);
+					string compoundName = compoundNames.GetString(i, j);
 					// TRUE limits the lookup to enabled calibration rows. FALSE does the same
 					// lookup as the three-argument form.
-					MyLevel myLevel = ((hasLevelIdOrCalArg && !flag) ? ReviewSheetControl.MyBatch.ResolveLevel(text, text2, objectTable.GetString(i, j), false) : ReviewSheetControl.MyBatch.ResolveLevel(text, text2, null, flag && calOnlyByFlag));
+					MyLevel myLevel = ((hasLevelIdOrCalArg && !fourthArgIsFlag) ? ReviewSheetControl.MyBatch.ResolveLevel(dataFileName, compoundName, levelIdsOrCalFiles.GetString(i, j), false) : ReviewSheetControl.MyBatch.ResolveLevel(dataFileName, compoundName, null, fourthArgIsFlag && calOnlyByFlag));
 					if (myLevel == null)
 					{
 						// An unresolved level gives an empty cell instead of an error, and no
@@ -65,7 +65,7 @@ namespace ReviewSheet.Functions.Value
 					// They are keyed by that path's file name and the compound.
 					if (!string.IsNullOrWhiteSpace(myLevel.CalibrationSTDPathName))
 					{
-						FunctionContext.AddToMassHunterCoordinates(arguments.EvaluationContext, num, num2, Path.GetFileName(myLevel.CalibrationSTDPathName), text2);
+						FunctionContext.AddToMassHunterCoordinates(arguments.EvaluationContext, sheetRow, sheetColumn, Path.GetFileName(myLevel.CalibrationSTDPathName), compoundName);
 					}
 					valuesArray[i, j].SetValue(relatedValue?.Value ?? string.Empty, false);
 				}
@@ -109,9 +109,9 @@ namespace ReviewSheet.Functions.Value
 		private static bool TryParseBoolObject(object value, out bool flag)
 		{
 			flag = false;
-			if (value is bool flag2)
+			if (value is bool boolValue)
 			{
-				flag = flag2;
+				flag = boolValue;
 				return true;
 			}
 			return TryParseBoolText(Convert.ToString(value), out flag);
