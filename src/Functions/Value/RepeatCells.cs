@@ -20,24 +20,24 @@ namespace ReviewSheet.Functions.Value
 		public override void TryEvaluate(IArguments arguments, IValue result)
 		{
 			IEvaluationContext evaluationContext = arguments.EvaluationContext;
-			ObjectTable valueArray = arguments[0].GetValueArray(evaluationContext);
+			ObjectTable source = arguments[0].GetValueArray(evaluationContext);
 			// Convert.ToInt32 rounds to the nearest integer and sends halves to the even one, so
 			// 2.5 becomes 2 and 3.5 becomes 4.
-			int num = Convert.ToInt32(arguments[1].GetNumber(evaluationContext, true));
-			int num2 = Convert.ToInt32(arguments[2].GetNumber(evaluationContext, true));
+			int rowRepeat = Convert.ToInt32(arguments[1].GetNumber(evaluationContext, true));
+			int columnRepeat = Convert.ToInt32(arguments[2].GetNumber(evaluationContext, true));
 			// A repeat of 0 gives an empty result, so the loops never run and never divide by
 			// zero.
-			int num3 = valueArray.RowCount * num;
-			int num4 = valueArray.ColCount * num2;
-			IValuesArray valuesArray = result.CreateValuesArray(num3, num4);
-			for (int i = 0; i < num3; i++)
+			int rowCount = source.RowCount * rowRepeat;
+			int columnCount = source.ColCount * columnRepeat;
+			IValuesArray valuesArray = result.CreateValuesArray(rowCount, columnCount);
+			for (int i = 0; i < rowCount; i++)
 			{
-				for (int j = 0; j < num4; j++)
+				for (int j = 0; j < columnCount; j++)
 				{
 					// Integer division maps each output cell back to its source cell. For example,
 					// a 2 x 3 source with row repeat 2 gives a 4 x 3 result, and output row 3
 					// reads source row 3 / 2 = 1.
-					valuesArray[i, j].SetValue(valueArray.Objects[i / num, j / num2], false);
+					valuesArray[i, j].SetValue(source.Objects[i / rowRepeat, j / columnRepeat], false);
 				}
 			}
 			result.SetValue(valuesArray);

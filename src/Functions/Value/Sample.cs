@@ -21,24 +21,22 @@ namespace ReviewSheet.Functions.Value
 		{
 			IEvaluationContext evaluationContext = arguments.EvaluationContext;
 			string propertyName = arguments[0].GetText(evaluationContext, true) ?? "";
-			ObjectTable valueArray = arguments[1].GetValueArray(evaluationContext);
+			ObjectTable dataFileNames = arguments[1].GetValueArray(evaluationContext);
 			// When the second argument is omitted, its first cell is set to the current data file,
 			// so the one-argument form reads the current sample.
 			if (arguments[1].ValueType == ValueType.IllegalFormula)
 			{
-				valueArray.Objects[0, 0] = ReviewSheetControl.GetCurrentDataFileName();
+				dataFileNames.Objects[0, 0] = ReviewSheetControl.GetCurrentDataFileName();
 			}
-			(int rowCount, int colCount) = ObjectTable.GetMaxSize(valueArray);
-			int rowCount2 = valueArray.RowCount;
-			int colCount2 = valueArray.ColCount;
-			IValuesArray valuesArray = result.CreateValuesArray(rowCount2, colCount2);
+			(int rowCount, int colCount) = ObjectTable.GetMaxSize(dataFileNames);
+			IValuesArray valuesArray = result.CreateValuesArray(dataFileNames.RowCount, dataFileNames.ColCount);
 			for (int i = 0; i < rowCount; i++)
 			{
-				int num = evaluationContext.ContextRow + i;
+				int sheetRow = evaluationContext.ContextRow + i;
 				for (int j = 0; j < colCount; j++)
 				{
-					int num2 = evaluationContext.ContextColumn + j;
-					string dataFileName = valueArray.GetString(i, j);
+					int sheetColumn = evaluationContext.ContextColumn + j;
+					string dataFileName = dataFileNames.GetString(i, j);
 					MySample sample = ReviewSheetControl.MyBatch.GetSample(dataFileName);
 					MyDeconstructedRowValue relatedValue = sample.GetRelatedValue(evaluationContext, propertyName);
 					if (relatedValue.Item != null && relatedValue.Type == null)
@@ -49,7 +47,7 @@ namespace ReviewSheet.Functions.Value
 					// batch.
 					if (sample != null)
 					{
-						FunctionContext.AddToMassHunterCoordinates(arguments.EvaluationContext, num, num2, dataFileName, null);
+						FunctionContext.AddToMassHunterCoordinates(arguments.EvaluationContext, sheetRow, sheetColumn, dataFileName, null);
 					}
 					// A null field value is written as an empty string.
 					valuesArray[i, j].SetValue(relatedValue.Value ?? string.Empty, false);
