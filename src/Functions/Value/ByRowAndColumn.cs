@@ -1,5 +1,5 @@
 using GrapeCity.Spreadsheet.Localization;
-using _ValueType = GrapeCity.CalcEngine.ValueType;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using GrapeCity.CalcEngine;
 using ReviewSheet.Functions.Value.Base;
 
@@ -20,27 +20,27 @@ namespace ReviewSheet.Functions.Value
 
         public override void TryEvaluate(IArguments arguments, IValue result)
         {
-            var valueArray1 = arguments[0];
-            switch (valueArray1.ValueType)
+            var rowsArgument = arguments[0];
+            switch (rowsArgument.ValueType)
             {
-                case _ValueType.Reference:
-                case _ValueType.ReferenceWithArguments:
+                case ValueType.Reference:
+                case ValueType.ReferenceWithArguments:
                     {
-                        var valueArray2 = arguments[1];
-                        switch (valueArray2.ValueType)
+                        var columnsArgument = arguments[1];
+                        switch (columnsArgument.ValueType)
                         {
-                            case _ValueType.Reference:
-                            case _ValueType.ReferenceWithArguments:
+                            case ValueType.Reference:
+                            case ValueType.ReferenceWithArguments:
                                 {
                                     var lambdaValue = arguments[2];
-                                    if (lambdaValue.ValueType == _ValueType.Delegate)
+                                    if (lambdaValue.ValueType == ValueType.Delegate)
                                     {
                                         var lambdaDel = lambdaValue.GetDelegate();
                                         var ctx = arguments.EvaluationContext;
-                                        var rowsSource = valueArray1.GetReferenceSource(ctx);
-                                        var rowRange = valueArray1.GetReference(ctx);
-                                        var colsSource = valueArray2.GetReferenceSource(ctx);
-                                        var colRange = valueArray2.GetReference(ctx);
+                                        var rowsSource = rowsArgument.GetReferenceSource(ctx);
+                                        var rowRange = rowsArgument.GetReference(ctx);
+                                        var colsSource = columnsArgument.GetReferenceSource(ctx);
+                                        var colRange = columnsArgument.GetReference(ctx);
                                         // Grid size: a row range A2:A4 with a column range B1:D1
                                         // gives 3 x 3.
                                         var resultArray = result.CreateValuesArray(rowRange.Row2 - rowRange.Row + 1, colRange.Column2 - colRange.Column + 1);
@@ -117,18 +117,18 @@ namespace ReviewSheet.Functions.Value
             }
         }
 
-        public override _ValueType GetArgumentType(Function function, int index, int argCount, int overload = 0)
+        public override ValueType GetArgumentType(Function function, int index, int argCount, int overload = 0)
         {
             switch (index)
             {
                 case 0:
-                    return _ValueType.Reference;
+                    return ValueType.Reference;
                 case 1:
-                    return _ValueType.Reference;
+                    return ValueType.Reference;
                 case 2:
-                    return _ValueType.Delegate;
+                    return ValueType.Delegate;
                 default:
-                    return _ValueType.Undefined;
+                    return ValueType.Undefined;
             }
         }
 

@@ -1,5 +1,5 @@
 using GrapeCity.Spreadsheet.Localization;
-using _ValueType = GrapeCity.CalcEngine.ValueType;
+using ValueType = GrapeCity.CalcEngine.ValueType;
 using GrapeCity.CalcEngine;
 using ReviewSheet.Functions.Value.Base;
 using System.Linq;
@@ -165,18 +165,18 @@ namespace ReviewSheet.Functions.Value
             }
         }
 
-        public override _ValueType GetArgumentType(Function function, int index, int argCount, int overload = 0)
+        public override ValueType GetArgumentType(Function function, int index, int argCount, int overload = 0)
         {
             switch (index)
             {
                 case 0:
-                    return _ValueType.ValuesArray;
+                    return ValueType.ValuesArray;
                 case 1:
-                    return _ValueType.ValuesArray;
+                    return ValueType.ValuesArray;
                 case 2:
-                    return _ValueType.ValuesArray;
+                    return ValueType.ValuesArray;
                 default:
-                    return _ValueType.Undefined;
+                    return ValueType.Undefined;
             }
         }
 
