@@ -64,7 +64,7 @@ namespace ReviewSheet.Functions.Value
 			// From index 2 on, arguments come in triples of field, comparator and value. Index 7
 			// gives (7 - 2) / 3 + 1 = 2 with remainder 2, so it is "Value 2". At most 14 arguments
 			// allows four triples.
-			int num = (index - 2) / 3 + 1;
+			int groupIndex = (index - 2) / 3 + 1;
 			switch (index)
 			{
 			case 0:
@@ -75,11 +75,11 @@ namespace ReviewSheet.Functions.Value
 				switch ((index - 2) % 3)
 				{
 				case 0:
-					return $"Criteria field {num}";
+					return $"Criteria field {groupIndex}";
 				case 1:
-					return $"Comparator {num}";
+					return $"Comparator {groupIndex}";
 				case 2:
-					return $"Value {num}";
+					return $"Value {groupIndex}";
 				default:
 					return string.Empty;
 				}

@@ -59,7 +59,7 @@ namespace ReviewSheet.Functions.Value
 		{
 			// Index 8 gives (8 - 3) / 3 + 1 = 2 with remainder 2, so it is "Value 2". At most 15
 			// arguments allows four triples.
-			int num = (index - 3) / 3 + 1;
+			int groupIndex = (index - 3) / 3 + 1;
 			switch (index)
 			{
 			case 0:
@@ -72,11 +72,11 @@ namespace ReviewSheet.Functions.Value
 				switch ((index - 3) % 3)
 				{
 				case 0:
-					return $"Criteria field {num}";
+					return $"Criteria field {groupIndex}";
 				case 1:
-					return $"Comparator {num}";
+					return $"Comparator {groupIndex}";
 				case 2:
-					return $"Value {num}";
+					return $"Value {groupIndex}";
 				default:
 					return string.Empty;
 				}
