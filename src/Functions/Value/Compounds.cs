@@ -34,19 +34,19 @@ namespace ReviewSheet.Functions.Value
 			// Acquisition time, then compound name, is the order before any sort argument is
 			// applied. An unknown data file leaves this null, and the next line turns it into an
 			// empty list.
-			List<MyCompound> source = mySample?.Compounds.OrderBy((MyCompound c) => c.Sample.AcqDateTime).ThenBy((MyCompound c) => c.CompoundName).ToList();
-			List<Item> list = source?.Cast<Item>().ToList() ?? new List<Item>();
+			List<MyCompound> compounds = mySample?.Compounds.OrderBy((MyCompound c) => c.Sample.AcqDateTime).ThenBy((MyCompound c) => c.CompoundName).ToList();
+			List<Item> items = compounds?.Cast<Item>().ToList() ?? new List<Item>();
 			try
 			{
 				// Sorting runs before filtering, and the criteria triples begin at argument 2. The
 				// cast back to MyCompound expects the list to hold only compounds.
-				SortByArgument(list, arguments, 0);
-				FilterByArguments(list, arguments, 2);
-				source = list.Cast<MyCompound>().ToList();
-				IValuesArray valuesArray = result.CreateValuesArray(list.Count, 1);
-				for (int i = 0; i < source.Count; i++)
+				SortByArgument(items, arguments, 0);
+				FilterByArguments(items, arguments, 2);
+				compounds = items.Cast<MyCompound>().ToList();
+				IValuesArray valuesArray = result.CreateValuesArray(items.Count, 1);
+				for (int i = 0; i < compounds.Count; i++)
 				{
-					valuesArray[i, 0].SetValue(source[i].CompoundName, false);
+					valuesArray[i, 0].SetValue(compounds[i].CompoundName, false);
 				}
 				result.SetValue(valuesArray);
 			}

@@ -30,19 +30,19 @@ namespace ReviewSheet.Functions.Value
 			// A missing compound, or one with no calibration reference compound, gives an empty
 			// list. Concentration, then calibration type text, then level name is the order before
 			// any sort argument is applied.
-			List<MyLevel> source = ReviewSheetControl.MyBatch.GetCompound(dataFileName, compoundName)?.CalibrationReferenceCompound?.Levels.OrderBy((MyLevel c) => c.LevelConcentration).ThenBy((MyLevel c) => c.CalibrationTypeText).ThenBy((MyLevel c) => c.LevelName).ToList();
-			List<Item> list = source?.Cast<Item>().ToList() ?? new List<Item>();
+			List<MyLevel> levels = ReviewSheetControl.MyBatch.GetCompound(dataFileName, compoundName)?.CalibrationReferenceCompound?.Levels.OrderBy((MyLevel c) => c.LevelConcentration).ThenBy((MyLevel c) => c.CalibrationTypeText).ThenBy((MyLevel c) => c.LevelName).ToList();
+			List<Item> items = levels?.Cast<Item>().ToList() ?? new List<Item>();
 			try
 			{
-				SortByArgument(list, arguments, 0);
+				SortByArgument(items, arguments, 0);
 				// Criteria triples start at argument 3 here, one later than in MH.Compounds,
 				// because of the compound argument.
-				FilterByArguments(list, arguments, 3);
-				source = list.Cast<MyLevel>().ToList();
-				IValuesArray valuesArray = result.CreateValuesArray(list.Count, 1);
-				for (int i = 0; i < source.Count; i++)
+				FilterByArguments(items, arguments, 3);
+				levels = items.Cast<MyLevel>().ToList();
+				IValuesArray valuesArray = result.CreateValuesArray(items.Count, 1);
+				for (int i = 0; i < levels.Count; i++)
 				{
-					valuesArray[i, 0].SetValue(source[i].LevelID, false);
+					valuesArray[i, 0].SetValue(levels[i].LevelID, false);
 				}
 				result.SetValue(valuesArray);
 			}

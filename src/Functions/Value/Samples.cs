@@ -26,29 +26,29 @@ namespace ReviewSheet.Functions.Value
         public override void TryEvaluate(IArguments arguments, IValue result)
         {
             // The default order is acquisition time, applied before any sort argument.
-            var items = ReviewSheetControl.MyBatch
+            var samples = ReviewSheetControl.MyBatch
                                      .Samples.Values
                                      .OrderBy(s => s.AcqDateTime)
                                      .ToList();
 
             // The sort and filter work on a list of Item. The original list is rebuilt from that
             // result afterwards, so both lists must stay in step.
-            var item = items.Cast<Item>().ToList();
+            var items = samples.Cast<Item>().ToList();
 
             try
             {
-                SortByArgument(item, arguments, 0);
-                FilterByArguments(item, arguments, 1);
+                SortByArgument(items, arguments, 0);
+                FilterByArguments(items, arguments, 1);
 
-                items = item.Cast<MySample>().ToList();
+                samples = items.Cast<MySample>().ToList();
 
                 // The result holds one row per remaining sample. When all samples are filtered
                 // out, the array has zero rows.
-                IValuesArray resultArray = result.CreateValuesArray(item.Count, 1);
+                IValuesArray resultArray = result.CreateValuesArray(items.Count, 1);
 
-                for (int i = 0; i < items.Count; i++)
+                for (int i = 0; i < samples.Count; i++)
                 {
-                    resultArray[i, 0].SetValue(items[i].DataFileName);
+                    resultArray[i, 0].SetValue(samples[i].DataFileName);
                 }
 
                 result.SetValue(resultArray);
