@@ -64,14 +64,14 @@ namespace ReviewSheet.Functions.Value
                 {
                     case "COMPOUNDID":
                         {
-                            var oLevels = levels.GroupBy(c => c.CompoundID).ToList<IGrouping<short, MyLevel>>();
+                            var compoundGroups = levels.GroupBy(c => c.CompoundID).ToList<IGrouping<short, MyLevel>>();
                             // Compound IDs are written as a single row, one column per distinct
                             // compound.
-                            var vaResult = result.CreateValuesArray(1, oLevels.Count);
+                            var vaResult = result.CreateValuesArray(1, compoundGroups.Count);
 
-                            for (int i = 0; i < oLevels.Count; ++i)
+                            for (int i = 0; i < compoundGroups.Count; ++i)
                             {
-                                vaResult[0, i].SetValue(oLevels[i].Key);
+                                vaResult[0, i].SetValue(compoundGroups[i].Key);
                             }
 
                             result.SetValue(vaResult);
@@ -80,14 +80,14 @@ namespace ReviewSheet.Functions.Value
 
                     case "LEVELID":
                         {
-                            var oCompoundLevels = levels.GroupBy(c => c.LevelID).ToList<IGrouping<short, MyLevel>>();
+                            var levelGroups = levels.GroupBy(c => c.LevelID).ToList<IGrouping<short, MyLevel>>();
                             // Level IDs are written as a single column, one row per distinct
                             // level.
-                            var vaResult = result.CreateValuesArray(oCompoundLevels.Count, 1);
+                            var vaResult = result.CreateValuesArray(levelGroups.Count, 1);
 
-                            for (int j = 0; j < oCompoundLevels.Count; ++j)
+                            for (int j = 0; j < levelGroups.Count; ++j)
                             {
-                                vaResult[j, 0].SetValue(oCompoundLevels[j].Key);
+                                vaResult[j, 0].SetValue(levelGroups[j].Key);
                             }
 
                             result.SetValue(vaResult);
@@ -96,33 +96,33 @@ namespace ReviewSheet.Functions.Value
 
                     default:
                         {
-                            var oLevels = levels.GroupBy(c => c.CompoundID).ToList<IGrouping<short, MyLevel>>();
-                            var oCompoundLevels = levels.GroupBy(c => c.LevelID).ToList<IGrouping<short, MyLevel>>();
+                            var compoundGroups = levels.GroupBy(c => c.CompoundID).ToList<IGrouping<short, MyLevel>>();
+                            var levelGroups = levels.GroupBy(c => c.LevelID).ToList<IGrouping<short, MyLevel>>();
                             // A cross table: row 0 holds level IDs, column 0 holds compound IDs,
                             // and the extra row and column are these headers. For example 3
                             // compounds and 4 levels give a 4 by 5 array.
-                            var vaValues = result.CreateValuesArray(oLevels.Count + 1, oCompoundLevels.Count + 1);
+                            var vaValues = result.CreateValuesArray(compoundGroups.Count + 1, levelGroups.Count + 1);
 
-                            for (int j = 0; j < oCompoundLevels.Count; ++j)
+                            for (int j = 0; j < levelGroups.Count; ++j)
                             {
-                                vaValues[0, j + 1].SetValue(oCompoundLevels[j].Key);
+                                vaValues[0, j + 1].SetValue(levelGroups[j].Key);
                             }
 
-                            for (int i = 0; i < oLevels.Count; ++i)
+                            for (int i = 0; i < compoundGroups.Count; ++i)
                             {
-                                vaValues[i + 1, 0].SetValue(oLevels[i].Key);
+                                vaValues[i + 1, 0].SetValue(compoundGroups[i].Key);
                             }
 
                             // Fill in values
-                            for (int i = 0; i < oLevels.Count; ++i)
+                            for (int i = 0; i < compoundGroups.Count; ++i)
                             {
-                                var level = oLevels[i];
+                                var compoundLevels = compoundGroups[i];
                                 // A left join of all level IDs against this compound's levels, so
                                 // every row has one entry per level column and a missing level is
                                 // null.
-                                var values = oCompoundLevels
+                                var values = levelGroups
                                             .GroupJoin(
-                                                level,
+                                                compoundLevels,
                                                 l => l.Key,
                                                 c => c.LevelID,
                                                 (l, ps_jointable) => new { l, ps_jointable })
