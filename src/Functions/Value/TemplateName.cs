@@ -23,7 +23,6 @@ public class TemplateName : ValueFunction
 
     public override void TryEvaluate(IArguments arguments, IValue result)
     {
-        var evaluationContext = arguments.EvaluationContext;
         // Strips the folder and the extension, so "Reports\Review.xlsx" gives "Review".
         result.SetValue(Path.GetFileNameWithoutExtension(_reviewSheetControl.FileName));
     }

@@ -50,7 +50,7 @@ namespace ReviewSheet.Functions.Value
             var searchRangesList = new List<IRange>();
 
             //Read in list of string to search for
-            var strToSearch = ValueExtensions.GetValueArray(arguments[1], ctx).GetList().Select(o => $"{o}".Trim().ToUpper()).ToArray();
+            var searchTexts = ValueExtensions.GetValueArray(arguments[1], ctx).GetList().Select(o => $"{o}".Trim().ToUpper()).ToArray();
 
             //Read in R1C1 Location and info to search for
             List<RangeReference> locations = [];
@@ -95,7 +95,7 @@ namespace ReviewSheet.Functions.Value
                     for (var j = column; j <= column2; j++)
                     {
                         var c = sheet.Cells[i, j];
-                        if (strToSearch.Contains(string.Format("{0}", c.Value).Trim().ToUpper()))
+                        if (searchTexts.Contains(string.Format("{0}", c.Value).Trim().ToUpper()))
                             searchRangesList.Add(c);
                     }
                 }

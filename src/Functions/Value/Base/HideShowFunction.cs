@@ -103,8 +103,8 @@ public class HideShowFunction : ValueFunction
                 for (var col = 0; col < maxColCount; col++)
                 {
                     var foundValue = values.Objects[row, col];
-                    var m = _hideIfFunction.Invoke(foundValue);
-                    valuesArray[row, col].SetValue(m ? "HIDE" : "SHOW");
+                    var hide = _hideIfFunction.Invoke(foundValue);
+                    valuesArray[row, col].SetValue(hide ? "HIDE" : "SHOW");
                 }
             }
         }
