@@ -17,7 +17,7 @@ namespace ReviewSheet.Batch
         /// </summary>
         public static List<string> Names = new List<string>();
 
-        public static Dictionary<string, object[]> CashedNames = new Dictionary<string, object[]>();
+        public static Dictionary<string, object[]> CachedNames = new Dictionary<string, object[]>();
 
         const string BatchFilePathField = "BatchFilePath";
 

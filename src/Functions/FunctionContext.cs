@@ -34,7 +34,7 @@ namespace ReviewSheet.Functions
             VisualCells.Clear();
             CellAddressAndMassHunterIds.Clear();
 
-            MyBatch.CashedNames?.Clear();
+            MyBatch.CachedNames?.Clear();
             MyBatch.Names?.Clear();
 
             if (!reviewSheetControl.UiState.HasBatch)

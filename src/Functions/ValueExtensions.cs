@@ -111,7 +111,7 @@ namespace ReviewSheet.Functions
         /// <param name="range">The range.</param>
         /// <param name="other">The other.</param>
         /// <returns>IRange.</returns>
-        public static IRange InterSect(this IRange range, IRange other)
+        public static IRange Intersect(this IRange range, IRange other)
         {
             var row = Math.Max(range.Row, other.Row);
             var column = Math.Max(range.Column, other.Column);

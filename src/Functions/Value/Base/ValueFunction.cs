@@ -253,7 +253,7 @@ namespace ReviewSheet.Functions.Value.Base
         }
 
         /// <summary>
-        /// The field list of one item type, kept in MyBatch.CashedNames until the next batch load.
+        /// The field list of one item type, kept in MyBatch.CachedNames until the next batch load.
         /// Empty while no batch is loaded.
         /// </summary>
         static object[] GetFields(ReviewSheetControl reviewSheetControl, string key, Func<IEnumerable<string>> build)
@@ -262,10 +262,10 @@ namespace ReviewSheet.Functions.Value.Base
             {
                 return Array.Empty<object>();
             }
-            if (!MyBatch.CashedNames.TryGetValue(key, out var fields))
+            if (!MyBatch.CachedNames.TryGetValue(key, out var fields))
             {
                 fields = build().Cast<object>().ToArray();
-                MyBatch.CashedNames[key] = fields;
+                MyBatch.CachedNames[key] = fields;
             }
             return fields;
         }
