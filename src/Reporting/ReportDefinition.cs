@@ -32,15 +32,15 @@ namespace ReviewSheet
 
         public static ReportDefinition Parse(string text)
         {
-            var f = text.Split('|').Select(Uri.UnescapeDataString).ToArray();
+            var fields = text.Split('|').Select(Uri.UnescapeDataString).ToArray();
             return new ReportDefinition
             {
-                Name = f[0],
-                SheetNames = f[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray(),
-                Kind = (DefinitionFileKind)Enum.Parse(typeof(DefinitionFileKind), f[2]),
-                AdditionalFolder = f[3],
-                Command = f[4],
-                Items = (DefinitionItems)Enum.Parse(typeof(DefinitionItems), f[5]),
+                Name = fields[0],
+                SheetNames = fields[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray(),
+                Kind = (DefinitionFileKind)Enum.Parse(typeof(DefinitionFileKind), fields[2]),
+                AdditionalFolder = fields[3],
+                Command = fields[4],
+                Items = (DefinitionItems)Enum.Parse(typeof(DefinitionItems), fields[5]),
             };
         }
 

@@ -54,8 +54,7 @@ namespace ReviewSheet.Functions.Value
 			{
 				// Any failure in sorting, filtering or casting, such as an unknown field, gives an
 				// empty 0 x 0 array rather than an error value.
-				IValuesArray value = result.CreateValuesArray(0, 0);
-				result.SetValue(value);
+				result.SetValue(result.CreateValuesArray(0, 0));
 			}
 		}
 

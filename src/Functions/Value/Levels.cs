@@ -50,8 +50,7 @@ namespace ReviewSheet.Functions.Value
 			{
 				// Any failure in sorting, filtering or casting gives an empty 0 x 0 array rather
 				// than an error value.
-				IValuesArray value = result.CreateValuesArray(0, 0);
-				result.SetValue(value);
+				result.SetValue(result.CreateValuesArray(0, 0));
 			}
 		}
 

@@ -54,14 +54,14 @@ namespace ReviewSheet.Functions.Value
 
             //Read in R1C1 Location and info to search for
             List<RangeReference> locations = [];
-            var locValObj = ValueExtensions.GetValueArray(arguments[2], ctx).Objects;
-            var maxRows = locValObj.GetUpperBound(0);
-            var maxCols = locValObj.GetUpperBound(1);
-            for (int i = locValObj.GetLowerBound(0); i <= maxRows; i++)
+            var locationValues = ValueExtensions.GetValueArray(arguments[2], ctx).Objects;
+            var maxRows = locationValues.GetUpperBound(0);
+            var maxCols = locationValues.GetUpperBound(1);
+            for (int i = locationValues.GetLowerBound(0); i <= maxRows; i++)
             {
-                for (int j = locValObj.GetLowerBound(1); j <= maxCols; j++)
+                for (int j = locationValues.GetLowerBound(1); j <= maxCols; j++)
                 {
-                    var cell = locValObj[i, j];
+                    var cell = locationValues[i, j];
                     var loc = RangeReference.Empty;
                     var addr = string.Format("{0}", cell);
                     // A location that does not parse as R1C1 becomes an empty reference but is
@@ -82,13 +82,13 @@ namespace ReviewSheet.Functions.Value
                     continue;
                 }
                 var range = sheet.UsedRange;
-                var r1 = new RangeReference(range.Row, range.Column, range.Row2, range.Column2);
+                var usedReference = new RangeReference(range.Row, range.Column, range.Row2, range.Column2);
                 // Because the bounds come from the used range itself, the whole used range is
                 // scanned.
-                var row = Math.Max(sheet.UsedRange.Row, r1.Row);
-                var row2 = Math.Min(sheet.UsedRange.Row2, r1.Row2);
-                var column = Math.Max(sheet.UsedRange.Column, r1.Column);
-                var column2 = Math.Min(sheet.UsedRange.Column2, r1.Column2);
+                var row = Math.Max(sheet.UsedRange.Row, usedReference.Row);
+                var row2 = Math.Min(sheet.UsedRange.Row2, usedReference.Row2);
+                var column = Math.Max(sheet.UsedRange.Column, usedReference.Column);
+                var column2 = Math.Min(sheet.UsedRange.Column2, usedReference.Column2);
 
                 for (var i = row; i <= row2; i++)
                 {
@@ -116,13 +116,13 @@ namespace ReviewSheet.Functions.Value
                         // Relative locations are taken from the matching cell: R0C[1] from a match
                         // at C5 reads D5.
                         var adjustedLoc = loc.ToAbsolute(searchRange.Row, searchRange.Column);//Get location of one of the reference cells in the coordinate system of that one search.
-                        var rc = searchRange.Worksheet.Cells[adjustedLoc.Row, adjustedLoc.Column];//Get the reference cell
-                        if (rc == null)
+                        var referenceCell = searchRange.Worksheet.Cells[adjustedLoc.Row, adjustedLoc.Column];//Get the reference cell
+                        if (referenceCell == null)
                         {
                             continue;
                         }
 
-                        resultArray[ii, jj + 1].SetValue(rc.Value, false);//Set the value of that reference cell in our ObjectTable
+                        resultArray[ii, jj + 1].SetValue(referenceCell.Value, false);//Set the value of that reference cell in our ObjectTable
                     }
                     catch { }
                 }

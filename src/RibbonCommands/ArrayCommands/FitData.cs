@@ -10,7 +10,7 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
         public override void Do(ReviewSheetControl reviewSheetControl)
         {
             {
-                var calcService = reviewSheetControl.Spread.AsWorkbook().WorkbookSet;
+                var workbookSet = reviewSheetControl.Spread.AsWorkbook().WorkbookSet;
                 var sheet = reviewSheetControl.Spread.ActiveSheet;
                 var worksheet = (Worksheet)reviewSheetControl.Spread.ActiveSheet.AsWorksheet();
                 var activeCell = worksheet?.ActiveCell;
@@ -18,9 +18,6 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
                 {
                     return;
                 }
-
-                // ReSharper disable once UnusedVariable
-                var sheetRange = sheet.GetSelection(0);                
 
                 var formula = sheet.GetFormulaArray(activeCell.Row, activeCell.Column,
                     out var reference);
@@ -45,10 +42,10 @@ namespace ReviewSheet.RibbonCommands.ArrayCommands
                 
                 // The formula is evaluated once to learn its result size. For example, a 4×2
                 // result fills 4 rows and 2 columns from the active cell.
-                var value = calcService.CalculationEngine.Evaluate(formula, worksheet, new CellReference(reference.Row, reference.Column));
+                var value = workbookSet.CalculationEngine.Evaluate(formula, worksheet, new CellReference(reference.Row, reference.Column));
 
                 var selectionOfCells =
-                    sheet.Cells[activeCell.Row, activeCell.Column, activeCell.Row + value.GetRowCount(calcService.CalculationEngine.EvaluationContext) - 1, activeCell.Column + value.GetColumnCount(calcService.CalculationEngine.EvaluationContext) - 1];
+                    sheet.Cells[activeCell.Row, activeCell.Column, activeCell.Row + value.GetRowCount(workbookSet.CalculationEngine.EvaluationContext) - 1, activeCell.Column + value.GetColumnCount(workbookSet.CalculationEngine.EvaluationContext) - 1];
                 selectionOfCells.FormulaArray = formula;
 
                 // Selects the array that was just written.
